@@ -1,0 +1,7 @@
+namespace DorneLio.Core.Contracts
+{
+    public interface INetworkUtilities
+    {
+        bool IsNetworkReachable();
+    }
+}

@@ -1,0 +1,11 @@
+namespace DorneLio.Core.Contracts
+{
+    public enum SettingsKeys
+    {
+        Unassigned,
+        LocalDeviceId,
+        Zalleren10Credential,
+		BleInBackground,
+        LightColourTheme
+    }
+}

@@ -1,0 +1,14 @@
+namespace DorneLio.Core.Contracts
+{
+    public enum BackgroundServiceRunningStates
+    {
+        Unassigned,
+        Stopping,
+        Stopped,
+        Running,
+        VerificationRequired,
+        BleChipIsTransmitting,
+        NotifyAccessPermitted,
+        NotifyAccessDenied
+    }
+}

@@ -1,0 +1,8 @@
+namespace DorneLio.Core.Entity
+{
+	public struct TargetPeripheralResult
+	{
+		public bool wasPeripheralFound;
+		public bool doesRequiresVerification;
+	}
+}

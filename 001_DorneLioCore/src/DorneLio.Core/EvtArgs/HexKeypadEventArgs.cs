@@ -1,0 +1,14 @@
+using System;
+
+namespace DorneLio.Core.EvtArgs
+{
+    public class HexKeypadEventArgs : EventArgs
+    {
+        public string KeypadButton { get; private set; }
+        
+        public HexKeypadEventArgs(string kPButton)
+        {
+            KeypadButton = kPButton;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DorneLio.Core.Presenter
+{
+	public enum AccessResult
+	{
+		Unspecified,
+		Permitted,
+		Denied
+	}
+}

@@ -1,0 +1,5 @@
+namespace DorneLio.Droid {
+	public interface GattOwner {
+		void GattRestart();
+	}
+}

@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using Android;
+using Android.App;
+using Android.Bluetooth;
+using Android.Content;
+using Android.OS;
+using Android.Provider;
+using NLog;
+using DorneLio.Core.Contracts;
+using DorneLio.Core.Entity;
+using DorneLio.Core.EvtArgs;
+
+namespace DorneLio.Droid.Interactor
+{
+    public class ServiceItemsInteractor : IServiceItemInteractor
+    {
+        public EventHandler<ResponseEventArgs> LocalAuthenticationResult { get; set; }
+        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+
+        private Zalleren10ServiceState _currentState = Zalleren10ServiceState.NoBluetooth;
+        private const string P10ServicePrefix = "p10_service_";
+        private readonly Context _ctx;
+        private IPreferencesInteractor _prefs;
+        private ICredentialInteractor _credentialsAdmin;
+        private string _deviceId;
+
+        private const int SettingsOpenRequestId = 23;
+        public const int PermissionsRequestId = 29;
+        public const int AuthenticationRequestId = 31;
+
+        public ServiceItemsInteractor(Context ctx, IPreferencesInteractor prefsInteractor,
+            ICredentialInteractor credentialInteractor)
+        {
+            _ctx = ctx;
+            _prefs = prefsInteractor;
+            _credentialsAdmin = credentialInteractor;
+            _currentState = IsBluetoothEnabled() ? Zalleren10ServiceState.Rest : Zalleren10ServiceState.NoBluetooth;
+        }
+
+        public IServiceItem RetrieveZalleren10ServiceItem()
+        {
+            var cred = RetrieveP10Credential();
+            if (cred.CredType == CredentialType.NoCredentialType)
+                return new EmptyServiceItem();
+
+            var smartId = ((Zalleren10Credential) cred).SmartCredential;
+            return new Zalleren10ServiceItem(_currentState, RetrieveP10MessageHeader(_currentState),
+                RetrieveP10MessageBody(_currentState), RetrieveP10ButtonTitle(_currentState), smartId);
+        }
+
+        public void RemoveServiceItem(IServiceItem serviceItem)
+        {
+            switch (serviceItem.ServiceItemType)
+            {
+                case ServiceType.Smartphone:
+                    var cred = RetrieveP10Credential();
+                    if (cred.CredType == CredentialType.ZallerenConnect10)
+                    {
+                        var deleteCredential = _credentialsAdmin.DeleteCredential(cred, _deviceId);
+                        if (!deleteCredential)
+                            _logger.Error("Could not delete Zalleren10 credential.");
+                    }
+
+                    break;
+            }
+        }
+
+        private ICredential RetrieveP10Credential()
+        {
+            var prefDevice = _prefs.RetrievePreference(SettingsKeys.LocalAssignedDeviceId.ToString());
+            if (prefDevice.Length == 0)
+            {
+                _deviceId = "";
+                return new EmptyCredential();
+            }
+
+            _deviceId = prefDevice;
+            return _credentialsAdmin.RetrieveLocalCredential(CredentialType.ZallerenConnect10, prefDevice);
+        }
+
+        public bool UpdateZalleren10ServiceState(IServiceItem serviceItem, Zalleren10ServiceState newP10State)
+        {
+            if (serviceItem.ServiceItemType != ServiceType.Smartphone)
+                return false;
+
+            if (newP10State == Zalleren10ServiceState.Rest || newP10State == Zalleren10ServiceState.Success)
+            {
+                if (!VerifyBlePermissions())
+                    return false;
+            }
+
+            _currentState = newP10State;
+            return true;
+        }
+
+        public void EnableBluetooth()
+        {
+            if (!VerifyBlePermissions())
+                if (_ctx is Activity act)
+                {
+                    act.RequestPermissions(new[] {Manifest.Permission.AccessFineLocation}, PermissionsRequestId);
+                    return;
+                }
+
+            var blyAdapter = BluetoothAdapter.DefaultAdapter;
+            if (blyAdapter == null)
+            {
+                _logger.Error("No Bluetooth adaptor found.");
+                return;
+            }
+
+            var enabled = blyAdapter.Enable();
+            if (!enabled)
+                _logger.Error("Failed to enable Bluetooth.");
+        }
+
+        public bool IsBluetoothEnabled()
+        {
+            var blyAdapter = BluetoothAdapter.DefaultAdapter;
+            if (blyAdapter == null)
+            {
+                _logger.Error("No Bluetooth adaptor found.");
+                return false;
+            }
+
+            return blyAdapter.IsEnabled && VerifyBlePermissions();
+        }
+
+        public bool CheckScreenLock()
+        {
+            var km = _ctx.GetSystemService(Context.KeyguardService) as KeyguardManager;
+            if (km == null)
+                return false;
+            return CheckLocalPolicy(km);
+        }
+
+        public void RequestScreenLock()
+        {
+            if (!(_ctx is Activity activity))
+                return;
+
+            activity.StartActivityForResult(new Intent(Android.Provider.Settings.ActionSecuritySettings), 0);
+        }
+
+        public bool VerifyBlePermissions()
+        {
+            return _ctx.CheckSelfPermission(Manifest.Permission.AccessCoarseLocation) ==
+                   Android.Content.PM.Permission.Granted;
+        }
+
+        public bool StartLocalAuthentication()
+        {
+            var km = _ctx.GetSystemService(Context.KeyguardService) as KeyguardManager;
+            if (km == null)
+                return false;
+            if (!CheckLocalPolicy(km))
+                return false;
+
+            var activity = _ctx as Activity;
+            if (activity == null)
+                return false;
+
+            var auth = km.CreateConfirmDeviceCredentialIntent(
+                _ctx.GetText(Resource.String.auth_check_phone_title),
+                _ctx.GetText(Resource.String.auth_check_phone_description)
+            );
+
+            activity.StartActivityForResult(auth, AuthenticationRequestId);
+            return true;
+        }
+
+        public bool StartBleBackgroundService(IDictionary<string, string> keyValueParameters)
+        {
+            return false;
+        }
+
+        public bool StopBleBackgroundService()
+        {
+            var service = new Intent(_ctx, typeof(BleServiceInteractor));
+            service.SetAction("DorneLio_Droid.action.STOP_SERVICE");
+            _ctx.StartService(service);
+            _prefs.AddPreference(SettingsKeys.BleServiceRunning.ToString(),
+                BackgroundServiceRunningStates.Stopped.ToString());
+            return true;
+        }
+
+        public bool IsBleBackgroundServiceRunning()
+        {
+            return false;
+        }
+
+
+        private string RetrieveP10MessageHeader(Zalleren10ServiceState svcState)
+        {
+            var resName = P10ServicePrefix + "header_" + svcState.ToString();
+            return GetLanguageTextForKey(resName);
+        }
+
+        private string RetrieveP10MessageBody(Zalleren10ServiceState svcState)
+        {
+            var resName = P10ServicePrefix + "body_" + svcState.ToString();
+            return GetLanguageTextForKey(resName);
+        }
+
+        private string RetrieveP10ButtonTitle(Zalleren10ServiceState svcState)
+        {
+            var resName = P10ServicePrefix + "button_" + svcState.ToString();
+            return GetLanguageTextForKey(resName);
+        }
+
+        private string GetLanguageTextForKey(string resourceName)
+        {
+            var resId = _ctx.Resources.GetIdentifier(resourceName, "string", _ctx.PackageName);
+            return _ctx.GetText(resId);
+        }
+
+        private bool CheckLocalPolicy(KeyguardManager km)
+        {
+            return km.IsDeviceSecure;
+        }
+    }
+}

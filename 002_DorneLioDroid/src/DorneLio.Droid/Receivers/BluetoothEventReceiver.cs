@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Bluetooth;
+using Android.Content;
+using NLog;
+using DorneLio.Core.Contracts;
+using DorneLio.Core.Entity;
+using DorneLio.Core.EvtArgs;
+using DorneLio.Core.Presenter;
+using DorneLio.Droid.Interactor;
+using Debug = System.Diagnostics.Debug;
+using Exception = System.Exception;
+
+namespace DorneLio.Droid
+{
+    [BroadcastReceiver(Enabled = true)]
+    [IntentFilter(new[]
+        {Intent.ActionBootCompleted})]
+    public class BluetoothEventReceiver : BroadcastReceiver
+    {
+        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+
+        public EventHandler<Zalleren10ServiceEventArgs> UpdateSignalled { get; set; }
+
+        public override void OnReceive(Context context, Intent intent)
+        {
+            if (intent.Action == null) return;
+            _logger.Debug("Action Received: " + intent.Action);
+            switch (intent.Action)
+            {
+                case BluetoothAdapter.ActionStateChanged:
+                {
+                    ActionBluetoothStateUpdate(context, intent);
+                    break;
+                }
+                case "uk.co.zalleren.DorneLio_Droid.UPDATE_STATE":
+                {
+                    ActionBleBackgroundServiceState(intent);
+                    break;
+                }
+                case Intent.ActionBootCompleted:
+                {
+                    ActionPossibleBleBackgroundStart(context);
+                    break;
+                }
+            }
+        }
+
+        public bool UpdateBluetoothState(Context context)
+        {
+            var enabled = BluetoothAdapter.DefaultAdapter.IsEnabled;
+            if (enabled)
+                HandleBluetoothAvailabilityUpdate(context, Android.Bluetooth.State.On);
+            else
+                HandleBluetoothAvailabilityUpdate(context, Android.Bluetooth.State.Off);
+
+            return enabled;
+        }
+
+        private void ActionBluetoothStateUpdate(Context ctx, Intent intent)
+        {
+            if (!intent.HasExtra(BluetoothAdapter.ExtraState))
+                return;
+
+            var newBtState = (Android.Bluetooth.State)intent.GetIntExtra(BluetoothAdapter.ExtraState,
+                (int)Android.Bluetooth.State.Off);
+            _logger.Debug($"Bluetooth state advised: {newBtState}");
+
+            if (newBtState != Android.Bluetooth.State.Off && newBtState != Android.Bluetooth.State.On)
+                return;
+            HandleBluetoothAvailabilityUpdate(ctx, newBtState);
+        }
+
+        private void ActionBleBackgroundServiceState(Intent intent)
+        {
+            if (!intent.HasExtra("ServiceState"))
+                return;
+
+            var newState = intent.GetStringExtra("ServiceState");
+            var stateAdvised = Enum.TryParse(newState, out BackgroundServiceRunningStates newBgState);
+            if (!stateAdvised)
+                return;
+
+            var prefInteractor = new PreferencesInteractor();
+            switch (newBgState)
+            {
+                case BackgroundServiceRunningStates.ShuttingDown:
+                    _logger.Debug("Background service is stopping.");
+                    prefInteractor.AddPreference(SettingsKeys.BleServiceRunning.ToString(),
+                        BackgroundServiceRunningStates.Stopped.ToString());
+                    break;
+                case BackgroundServiceRunningStates.Searching:
+                    UpdateSignalled?.Invoke(this,
+                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.InSearch));
+                    break;
+                case BackgroundServiceRunningStates.Connecting:
+                    UpdateSignalled?.Invoke(this,
+                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.InConnecting));
+                    break;
+                case BackgroundServiceRunningStates.Transferring:
+                    UpdateSignalled?.Invoke(this,
+                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.InTransferring));
+                    break;
+                case BackgroundServiceRunningStates.Authenticating:
+                    UpdateSignalled?.Invoke(this,
+                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.InAuthenticating));
+                    break;
+                case BackgroundServiceRunningStates.Started:
+                case BackgroundServiceRunningStates.Stopped:
+                    break;
+            }
+        }
+
+        private void HandleBluetoothAvailabilityUpdate(Context ctx, Android.Bluetooth.State newState)
+        {
+            var dFactory = new DependencyFactory();
+            var serviceItemsPresenter = dFactory.CreateServiceItemsPresenter(ctx);
+
+            //Stop background service upon a Bluetooth state change
+            //Service may be running, but unusable without permissions.
+            //Avoid mismatch between running state and permitted state.
+            if (serviceItemsPresenter.IsBleBackgroundServiceRunning())
+            {
+                var stopped = serviceItemsPresenter.StopBleBackgroundService();
+                if (!stopped)
+                    _logger.Debug("Failed to stop background service.");
+            }
+
+            UpdateSignalled?.Invoke(this,
+                new Zalleren10ServiceEventArgs(0, Guid.Empty,
+                    newState == Android.Bluetooth.State.On ? Zalleren10ServiceState.Rest : Zalleren10ServiceState.NoBluetooth));
+        }
+
+        private void ActionPossibleBleBackgroundStart(Context ctx)
+        {
+            var dFactory = new DependencyFactory();
+            var prefInteractor = new PreferencesInteractor();
+            var prevRunState = prefInteractor.RetrievePreference(SettingsKeys.LocalSmartCredential.ToString());
+            if (prevRunState.Length == 0) 
+                return;
+
+            var serviceItemsPresenter = dFactory.CreateServiceItemsPresenter(ctx);
+            if (!serviceItemsPresenter.IsBleBackgroundServiceRunning()) 
+                return;
+
+            var keyValueParameters = new Dictionary<string, string>
+                {
+                    {SettingsKeys.LocalSmartCredential.ToString(), prevRunState}
+                };
+            var startedOk = serviceItemsPresenter.StartBleBackgroundService(keyValueParameters);
+            if (!startedOk)
+                _logger.Debug("Background service failed to start after a device reboot.");
+        }
+
+        public static void RegisterEventReceiver(Context ctx, BluetoothEventReceiver receiver)
+        {
+            var dFactory = new DependencyFactory();
+            var serviceItemsPresenter = dFactory.CreateServiceItemsPresenter(ctx);
+            var filter = new IntentFilter();
+            filter.AddAction(BluetoothAdapter.ActionStateChanged);
+            filter.AddAction("uk.co.zalleren.DorneLio_Droid.UPDATE_STATE");
+            
+            ctx.RegisterReceiver(receiver, filter);
+        }
+
+        public static void UnregisterEventReceiver(Context ctx, BluetoothEventReceiver receiver)
+        {
+            ctx.UnregisterReceiver(receiver);
+        }
+    }
+}

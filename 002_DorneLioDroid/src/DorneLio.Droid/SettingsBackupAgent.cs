@@ -1,0 +1,15 @@
+using Android.App.Backup;
+
+namespace DorneLio.Droid
+{
+    public class SettingsBackupAgent : BackupAgentHelper
+    {
+        const string ZallerenConnectPrefsBackupKey = "ZallerenConnectPrefsBackup";
+
+        public override void OnCreate()
+        {
+            var helper = new SharedPreferencesBackupHelper(this, new string[]{Core.Contracts.SettingsKeys.Zalleren10Credential.ToString()});
+            AddHelper(ZallerenConnectPrefsBackupKey, helper);
+        }
+    }
+}

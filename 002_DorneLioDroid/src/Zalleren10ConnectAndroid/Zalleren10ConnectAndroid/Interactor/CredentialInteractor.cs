@@ -1,0 +1,83 @@
+using System;
+using NLog;
+using DorneLio.Core.Contracts;
+using DorneLio.Core.Entity;
+
+namespace DorneLio.Droid.Interactor
+{
+    public class CredentialInteractor : ICredentialInteractor
+    {
+        private IPreferencesInteractor _preferences;
+        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+
+        public CredentialInteractor(IPreferencesInteractor preferences)
+        {
+            _preferences = preferences;
+        }
+
+
+        public bool AddCredential(ICredential credential)
+        {
+            switch (credential.CredType)
+            {
+                case CredentialType.ZallerenConnect10:
+                    return AddZalleren10Credential((Zalleren10Credential) credential);
+                default:
+                    return false;
+            }
+        }
+
+        private bool AddZalleren10Credential(Zalleren10Credential cred)
+        {
+            return _preferences.AddPreference(SettingsKeys.LocalSmartCredential.ToString(),
+                cred.SmartCredential.ToString());
+        }
+
+        public bool DeleteCredential(ICredential credential, string deviceId)
+        {
+            //Remove all p10 credentials from the local (phone) machine
+            _preferences.RemovePreference(SettingsKeys.LocalSmartCredential.ToString());
+            return true;
+        }
+
+        public ICredential RetrieveLocalCredential(CredentialType credType, string deviceId)
+        {
+            if (credType != CredentialType.ZallerenConnect10)
+                return new EmptyCredential();
+
+            IPreferencesInteractor tmp = _preferences;
+            var phoneAssignedDeviceId = Guid.Empty;
+            var parsedDeviceId = Guid.TryParse(deviceId, out phoneAssignedDeviceId);
+            if (!parsedDeviceId)
+            {
+                _logger.Error("Invalid device id: " + deviceId);
+                return new EmptyCredential();
+            }
+
+            var deviceIdStr = tmp.RetrievePreference(SettingsKeys.LocalSmartCredential.ToString());
+            Guid smartCred;
+            bool parsedCred;
+
+            if (deviceIdStr.Length > 0)
+            {
+                parsedCred = Guid.TryParse(deviceIdStr, out smartCred);
+                if (!parsedCred)
+                {
+                    _logger.Error("Invalid Zalleren10 Credential.");
+                    smartCred = Guid.Empty;
+                }
+            }
+            else
+                smartCred = Guid.Empty;
+
+            var p10Cred = new Zalleren10Credential
+            {
+                CredType = deviceIdStr.Length > 0 ? CredentialType.ZallerenConnect10 : CredentialType.NoCredentialType,
+                DeviceId = phoneAssignedDeviceId,
+                SmartCredential = smartCred
+            };
+
+            return p10Cred;
+        }
+    }
+}

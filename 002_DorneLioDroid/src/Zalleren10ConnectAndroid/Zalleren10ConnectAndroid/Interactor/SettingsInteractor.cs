@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NLog;
+using DorneLio.Core.Contracts;
+using DorneLio.Core.Entity;
+using DorneLio.Droid.Presenter;
+
+namespace DorneLio.Droid.Interactor
+{
+    /// <inheritdoc />
+    public class SettingsInteractor : ISettingsInteractor
+    {
+        public const int CredentialsSectionIdx = 0;
+        public const int AppSectionIdx = 1;
+
+        private const int PrivacyPolicySectionIdx = 2;
+        public const string AppearanceContentKey = "appearance_section_content";
+        public const string BleBackgroundContentKey = "SettingsBleBackground";
+        private const string PrivacyPolicyContentKey = "privacy_policy_content";
+
+        private readonly string[] _sectionHeaders;
+        private readonly Dictionary<ServiceType, string> _credentialSettingsDesc;
+        private readonly IPreferencesInteractor _preferences;
+        private readonly ICredentialInteractor _credential;
+        private readonly Logger _logger;
+
+        public SettingsInteractor(IPreferencesInteractor preferences, ICredentialInteractor credential)
+        {
+            _sectionHeaders = new[]
+            {
+                "SettingsCredentialSectionHead",
+                "app_section_heading",
+                "privacy_policy_heading"
+            };
+
+            _credentialSettingsDesc = new Dictionary<ServiceType, string>
+            {
+                {ServiceType.None, ""},
+                {ServiceType.BleBackgroundService, BleBackgroundContentKey},
+                {ServiceType.Smartphone, "SettingsSmartphoneBleCredential"},
+                {ServiceType.TransferCredential, "TransferCredentialLabel"}
+            };
+
+            _logger = LogManager.GetCurrentClassLogger();
+            _preferences = preferences;
+            _credential = credential;
+        }
+
+
+        /// <inheritdoc />
+        public string GetHeadingKeyForSection(int sectionIdx)
+        {
+            if (!SectionIdxOk(sectionIdx))
+                return "";
+
+            return _sectionHeaders[sectionIdx];
+        }
+
+        public int GetRowcountForSection(int sectionIdx)
+        {
+            switch (sectionIdx)
+            {
+                case AppSectionIdx:
+                    if (HasLocalP10Credential().CredType == CredentialType.ZallerenConnect10)
+                        return 3;
+                    return 1;
+
+                case PrivacyPolicySectionIdx:
+                    return 1;
+
+                case CredentialsSectionIdx:
+                    if (HasLocalP10Credential().CredType != CredentialType.ZallerenConnect10)
+                        return 0;
+                    return 1;
+
+                default:
+                    return 0;
+            }
+        }
+
+        /// <inheritdoc />
+        public string GetRowKeyForSection(int sectionIdx, int rowIdx)
+        {
+            if (!IndicesAreOk(sectionIdx, rowIdx))
+                return "";
+
+            switch (sectionIdx)
+            {
+                case CredentialsSectionIdx:
+                    //Must only be 1 row, use var for the credential type
+                    var localCred = HasLocalP10Credential();
+                    if (localCred.CredType != CredentialType.ZallerenConnect10)
+                        return "";
+
+                    return GetCredentialSettingDescription(rowIdx, ServiceType.Smartphone);
+
+                case AppSectionIdx:
+                    switch (rowIdx)
+                    {
+                        case 1:
+                            var credType = HasLocalP10Credential();
+                            if (credType.CredType == CredentialType.ZallerenConnect10)
+                                return _credentialSettingsDesc[ServiceType.BleBackgroundService];
+
+                            return AppearanceContentKey;
+                        case 2:
+                            return AppearanceContentKey;
+                        case 3:
+                            return _credentialSettingsDesc[ServiceType.TransferCredential];
+                    }
+
+                    break;
+
+                case PrivacyPolicySectionIdx:
+                    return PrivacyPolicyContentKey;
+            }
+
+            return "";
+        }
+        public int GetSettingsSectionCount()
+        {
+            return _sectionHeaders.Length;
+        }
+
+        /// <inheritdoc />
+        public bool IndicesAreOk(int sectionIdx, int rowIdx)
+        {
+            return SectionIdxOk(sectionIdx) && RowIdxOk(sectionIdx, rowIdx);
+        }
+
+        private string GetCredentialSettingDescription(int rowIdx, ServiceType serviceType)
+        {
+            if (serviceType == ServiceType.None)
+                return "";
+            if (RowIdxOk(0, rowIdx))
+                if (_credentialSettingsDesc.ContainsKey(serviceType))
+                    return _credentialSettingsDesc[serviceType];
+
+            return "";
+        }
+
+        private bool SectionIdxOk(int sectionIdx)
+        {
+            if (sectionIdx < 0)
+                return false;
+            if (sectionIdx >= _sectionHeaders.Length)
+                return false;
+            return true;
+        }
+
+        private bool RowIdxOk(int sectionIdx, int rowIdx)
+        {
+            if (rowIdx < 0)
+                return false;
+            switch (sectionIdx)
+            {
+                case AppSectionIdx:
+                    return rowIdx < _credentialSettingsDesc.Keys.Count(k => k != ServiceType.None) + 1;
+                case PrivacyPolicySectionIdx:
+                    return rowIdx == 1;
+                case CredentialsSectionIdx:
+                    return rowIdx < _credentialSettingsDesc.Keys.Count(k => k != ServiceType.None);
+            }
+
+            return false;
+        }
+
+        private ICredential HasLocalP10Credential()
+        {
+            var prefDevice = _preferences.RetrievePreference(SettingsKeys.LocalAssignedDeviceId.ToString());
+            if (prefDevice.Length == 0)
+                return new EmptyCredential();
+
+            return _credential.RetrieveLocalCredential(CredentialType.ZallerenConnect10, prefDevice);
+        }
+    }
+}
