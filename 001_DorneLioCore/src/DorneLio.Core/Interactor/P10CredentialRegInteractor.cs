@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
+using DorneLio.Core.Config;
 using DorneLio.Core.Contracts;
 using DorneLio.Core.EvtArgs;
 
@@ -15,7 +16,7 @@ namespace DorneLio.Core.Interactor
     {
         public const string AlreadyRegisteredErrorKey = "P10RegistrationResponseDuplicate";
         
-        private const string RegistrationUrl = "https://portal.example/services/client/api/userguidcheck2?";
+        private static string RegistrationUrl => PortalSettings.RegistrationUrl;
         private const string ServerDownErrorKey = "P10RegistrationResponseServerDown";
         private const string NoNetworkErrorKey = "P10RegistrationResponseNoNetwork";
         private const string WrongResponseErrorKey = "P10RegistrationResponseGarbled";
