@@ -114,7 +114,7 @@ namespace DorneLio.Droid
                 var serviceState = e.ServiceState;
                 switch (serviceState)
                 {
-                    case Zalleren10ServiceState.Available:
+                    case Zalleren10ServiceState.Ready:
                         if (_blePresenter != null && _blePresenter.CanStartScanning)
                         {
                             var didStart = _blePresenter.StartScanning();
@@ -128,7 +128,7 @@ namespace DorneLio.Droid
                             }
                         }
                         break;
-                    case Zalleren10ServiceState.DisabledAccess:
+                    case Zalleren10ServiceState.SetScreenLock:
                         _serviceItemAdaptor.RequestSettings();
                         break;
                 }
@@ -137,18 +137,18 @@ namespace DorneLio.Droid
             {
                 switch (e.ServiceState)
                 {
-                    case Zalleren10ServiceState.Authenticated:
+                    case Zalleren10ServiceState.AuthenticationSucceeded:
                         _blePresenter?.VerificationSucceeded();
                         break;
 
-                    case Zalleren10ServiceState.FailedToAuthenticate:
+                    case Zalleren10ServiceState.AuthenticationFailed:
                         _blePresenter?.VerificationFailed();
                         break;
                 }
             };
             homeRecycler.SetAdapter(_serviceItemAdaptor);
             homeRecycler.InterceptTouchEvent += HomeRecycler_InterceptTouchEvent;
-            _origin = ViewScene.Blank;
+            _origin = ViewScene.SplashScene;
             _bleEventReceiver = new BluetoothEventReceiver();
             _receiverIsRegistered = false;
         }
@@ -197,7 +197,7 @@ namespace DorneLio.Droid
         protected override void OnStart()
         {
             base.OnStart();
-            handImageView.SetImageDrawable(GetDrawable(ViewUtilitiesInteractor.GetHandImage(Zalleren10ServiceState.Found)));
+            handImageView.SetImageDrawable(GetDrawable(ViewUtilitiesInteractor.GetHandImage(Zalleren10ServiceState.Ready)));
 
             var factory = new DependencyFactory();
             var serviceItemsPresenter = factory.CreateServiceItemsPresenter(this);
@@ -214,7 +214,7 @@ namespace DorneLio.Droid
             var destination = router.DeriveDestination(_origin);
             switch (destination)
             {
-                case ViewScene.Welcome:
+                case ViewScene.WelcomeScene:
                     {
                         var intent = new Intent(this, typeof(WelcomeActivityView));
                         if (Intent.Data != null)
@@ -222,11 +222,11 @@ namespace DorneLio.Droid
                             intent.SetData(Intent.Data);
                         }
                         StartActivity(intent);
-                        _origin = ViewScene.Activity;
+                        _origin = ViewScene.HomeScene;
                     }
                     break;
 
-                case ViewScene.Activity:
+                case ViewScene.HomeScene:
                     PrepareHomeView();
                     break;
             }
@@ -296,7 +296,7 @@ namespace DorneLio.Droid
                     {
                         _blePresenter?.StopScanning();
                     }
-                    _serviceItemAdaptor.UpdateZalleren10ServiceState(_bleServiceIdx, Zalleren10ServiceState.Available);
+                    _serviceItemAdaptor.UpdateZalleren10ServiceState(_bleServiceIdx, Zalleren10ServiceState.Ready);
                     PrepareHomeView();
                 });
             }
@@ -330,7 +330,7 @@ namespace DorneLio.Droid
         }
         private void PrepareHomeView()
         {
-            _origin = ViewScene.Activity;
+            _origin = ViewScene.HomeScene;
             _serviceItemAdaptor.NotifyDataSetChanged();
 
             if (_bleServiceIdx < 0 || _credential == Guid.Empty)
@@ -365,7 +365,7 @@ namespace DorneLio.Droid
             var securityEnabled = _serviceItemAdaptor.CheckLockScreen();
             if (!securityEnabled)
             {
-                UpdateBleViewState(Zalleren10ServiceState.DisabledAccess);
+                UpdateBleViewState(Zalleren10ServiceState.SetScreenLock);
             }
 
             if (securityEnabled && !_receiverIsRegistered)
@@ -389,7 +389,7 @@ namespace DorneLio.Droid
                         continue;
                     }
                     var state = command.SeviceState;
-                    if (state == Zalleren10ServiceState.RequiresAuthentication)
+                    if (state == Zalleren10ServiceState.AuthenticationRequired)
                     {
                         BiometricVerificationNeeded();
                     }
@@ -444,29 +444,29 @@ namespace DorneLio.Droid
         {
             switch (e.ServiceState)
             {
-                case Zalleren10ServiceState.RequiresAuthentication:
+                case Zalleren10ServiceState.AuthenticationRequired:
                     BiometricVerificationNeeded();
                     return;
 
-                case Zalleren10ServiceState.Available:
+                case Zalleren10ServiceState.Ready:
                     if (!_bleIsAvailable)
                     {
                         BleAvailabilityChanged(true);
                     }
                     break;
 
-                case Zalleren10ServiceState.Denied:
+                case Zalleren10ServiceState.BluetoothOff:
                     if (_bleIsAvailable)
                     {
                         BleAvailabilityChanged(false);
                     }
                     break;
 
-                case Zalleren10ServiceState.Authenticated:
-                case Zalleren10ServiceState.FailedToAuthenticate:
-                case Zalleren10ServiceState.Transmitting:
-                case Zalleren10ServiceState.NoAccess:
-                case Zalleren10ServiceState.GrantedAccess:
+                case Zalleren10ServiceState.AuthenticationSucceeded:
+                case Zalleren10ServiceState.AuthenticationFailed:
+                case Zalleren10ServiceState.Connecting:
+                case Zalleren10ServiceState.AccessDenied:
+                case Zalleren10ServiceState.AccessGranted:
                 default:
                     break;
             }
@@ -499,7 +499,7 @@ namespace DorneLio.Droid
                 }
             }
 
-            var newState = isAvailable ? Zalleren10ServiceState.Available : Zalleren10ServiceState.Denied;
+            var newState = isAvailable ? Zalleren10ServiceState.Ready : Zalleren10ServiceState.BluetoothOff;
             UpdateBleViewState(newState);
         }
 
@@ -511,7 +511,7 @@ namespace DorneLio.Droid
                 var command = new Zalleren10PendingRequest
                 {
                     EnqueueTime = DateTimeOffset.Now,
-                    SeviceState = Zalleren10ServiceState.RequiresAuthentication
+                    SeviceState = Zalleren10ServiceState.AuthenticationRequired
                 };
                 _stateQueue.Enqueue(command);
 
@@ -543,20 +543,20 @@ namespace DorneLio.Droid
 
         public void BleDeviceTransmitting()
         {
-            UpdateBleViewState(Zalleren10ServiceState.Transmitting);
+            UpdateBleViewState(Zalleren10ServiceState.Connecting);
         }
 
         public void bleConnectionEnded()
         {
-            UpdateBleViewState(Zalleren10ServiceState.Available);
+            UpdateBleViewState(Zalleren10ServiceState.Ready);
         }
 
         public void BleAccessResultNotified(AccessResult notifyResult)
         {
             _logger.Debug($"Access result: {notifyResult}");
-            if (notifyResult == AccessResult.Granted)
+            if (notifyResult == AccessResult.Permitted)
             {
-                UpdateBleViewState(Zalleren10ServiceState.GrantedAccess);
+                UpdateBleViewState(Zalleren10ServiceState.AccessGranted);
                 var timer = new Timer(5000)
                 {
                     AutoReset = false
@@ -565,14 +565,14 @@ namespace DorneLio.Droid
                 {
                     if (_bleIsAvailable)
                     {
-                        UpdateBleViewState(Zalleren10ServiceState.Available);
+                        UpdateBleViewState(Zalleren10ServiceState.Ready);
                     }
                 };
                 timer.Enabled = true;
             }
             else if (notifyResult == AccessResult.Denied)
             {
-                UpdateBleViewState(Zalleren10ServiceState.NoAccess);
+                UpdateBleViewState(Zalleren10ServiceState.AccessDenied);
                 var timer = new Timer(5000)
                 {
                     AutoReset = false
@@ -581,7 +581,7 @@ namespace DorneLio.Droid
                 {
                     if (_bleIsAvailable)
                     {
-                        UpdateBleViewState(Zalleren10ServiceState.Available);
+                        UpdateBleViewState(Zalleren10ServiceState.Ready);
                     }
                 };
                 timer.Enabled = true;

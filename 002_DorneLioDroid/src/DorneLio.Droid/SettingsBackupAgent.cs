@@ -1,4 +1,7 @@
+using Android.App;
 using Android.App.Backup;
+
+[assembly: Application(BackupAgent = typeof(DorneLio.Droid.SettingsBackupAgent))]
 
 namespace DorneLio.Droid
 {

@@ -98,11 +98,11 @@ namespace DorneLio.Droid
                 var factory = new DependencyFactory();
 
                 ViewRouter router = factory.CreateViewRouter();
-                ViewScene destinationView = router.DeriveDestination(ViewScene.EmailRegistrationEntryView);
+                ViewScene destinationView = router.DeriveDestination(ViewScene.EmailRegistrationScene);
 
                 switch (destinationView)
                 {
-                    case ViewScene.RegistrationProcessingView:
+                    case ViewScene.RegistrationInProgressScene:
                         LaunchRegistrationProcessingView();
                         break;
                 }

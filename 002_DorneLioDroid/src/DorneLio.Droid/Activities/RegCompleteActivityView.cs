@@ -44,11 +44,11 @@ namespace DorneLio.Droid
                 var factory = new DependencyFactory();
 
                 ViewRouter router = factory.CreateViewRouter();
-                ViewScene destinationView = router.DeriveDestination(ViewScene.RegistrationCompletionView);
+                ViewScene destinationView = router.DeriveDestination(ViewScene.RegistrationCompleteScene);
 
                 switch (destinationView)
                 {
-                    case ViewScene.ServicesAccessView:
+                    case ViewScene.HomeScene:
                         SetResult(Result.FirstUser);
                         Finish();
                         break;

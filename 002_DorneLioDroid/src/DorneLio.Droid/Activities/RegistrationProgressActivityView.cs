@@ -69,11 +69,11 @@ namespace DorneLio.Droid
                 if (e.CompletedOk)
                 {
                     ViewRouter router = factory.CreateViewRouter();
-                    ViewScene destinationView = router.DeriveDestination(ViewScene.RegistrationProcessingView);
+                    ViewScene destinationView = router.DeriveDestination(ViewScene.RegistrationInProgressScene);
 
                     switch (destinationView)
                     {
-                        case ViewScene.RegistrationCompletionView:
+                        case ViewScene.RegistrationCompleteScene:
                             Intent intent = new Intent(this, typeof(RegCompleteActivityView));
                             StartActivityForResult(intent, RegistrationCompleteRequestCode);
                             Finish();

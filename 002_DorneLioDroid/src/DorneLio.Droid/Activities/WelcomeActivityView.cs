@@ -58,11 +58,11 @@ namespace DorneLio.Droid
             var factory = new DependencyFactory();
 
             ViewRouter router = factory.CreateViewRouter();
-            ViewScene destinationView = router.DeriveDestination(ViewScene.WelcomeView);
+            ViewScene destinationView = router.DeriveDestination(ViewScene.WelcomeScene);
 
             switch (destinationView)
             {
-                case ViewScene.EmailRegistrationEntryView:
+                case ViewScene.EmailRegistrationScene:
 
                     // Create new Intent with emailview + credseed.
 

@@ -141,19 +141,19 @@ namespace DorneLio.Droid.Interactor
 	            if (!_blePresenter.CanStartScanning) {
 		            _logger.Debug("Can start scanning = false.");
 		            	switch(_blePresenter.CurrentState) {
-			            	case BleStates.PermissionRequired:
+			            	case BleStates.BiometricVerification:
 			            	return;
 			            
-			            	case BleStates.ConnectingToReader:
-			            	case BleStates.TransmittingAccessInformation:
+			            	case BleStates.Connecting:
+			            	case BleStates.BuildingToken:
 				            _blePresenter.PeripheralConnectionEnded();
 				            break;
 				            
-				            case BleStates.DeviceReset:
+				            case BleStates.Resetting:
 				            _blePresenter.DeviceReset();
 				            break;
 				            
-				            case BleStates.UserNotified:
+				            case BleStates.UpdatingUi:
 				            _blePresenter.UserNotified();
                                 return;
 
@@ -200,10 +200,10 @@ namespace DorneLio.Droid.Interactor
         {
             Bundle extras = param.Extras;
             
-            if (extras.ContainsKey(SettingsKeys.UserCredential.ToString())) {
+            if (extras.ContainsKey(SettingsKeys.Zalleren10Credential.ToString())) {
                 _logger.Debug("Found setting key.");
                 
-                string credentialStr = extras.GetString(SettingsKeys.UserCredential.ToString());
+                string credentialStr = extras.GetString(SettingsKeys.Zalleren10Credential.ToString());
                 bool isValidGuid = Guid.TryParse(credentialStr, out Guid guidVal);
                 
                 if (isValidGuid) {
@@ -327,26 +327,30 @@ namespace DorneLio.Droid.Interactor
 
         public void BiometricVerificationNeeded() {
             _logger.Debug("Biometric verification.");
-            SendBroadcast(BackgroundServiceRunningStates.RequiresBiometricVerification);
+            SendBroadcast(BackgroundServiceRunningStates.VerificationRequired);
         }
 
         public void BleDeviceTransmitting() {
             _logger.Debug("Device is transmitting...");
-            SendBroadcast(BackgroundServiceRunningStates.TransmittingAccessInformation);
+            SendBroadcast(BackgroundServiceRunningStates.BleChipIsTransmitting);
         }
 
         public void BleAccessResultNotified(AccessResult notifyResult) {
             _logger.Debug($"Access was {notifyResult}");
             switch (_blePresenter.CurrentState) {
-                case BleStates.DeviceInRange:
+                case BleStates.Scanning:
                     BeginBleScanning();
                     break;
-                case BleStates.UserNotified:
+                case BleStates.UpdatingUi:
                     _logger.Debug("Triggering User notified.");
-                    SendBroadcast(notifyResult == AccessResult.AccessGranted ? BackgroundServiceRunningStates.AccessSuccessfull : BackgroundServiceRunningStates.AccessDenied);
+                    SendBroadcast(notifyResult == AccessResult.Permitted ? BackgroundServiceRunningStates.NotifyAccessPermitted : BackgroundServiceRunningStates.NotifyAccessDenied);
                     BeginBleScanning();
                     break;
             }
+        }
+
+        public void bleConnectionEnded() {
+            _logger.Debug("Connection ended.");
         }
 
         public bool QueryDemoMode() {

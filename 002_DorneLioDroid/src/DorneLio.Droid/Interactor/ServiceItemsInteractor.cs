@@ -18,7 +18,7 @@ namespace DorneLio.Droid.Interactor
         public EventHandler<ResponseEventArgs> LocalAuthenticationResult { get; set; }
         private readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
-        private Zalleren10ServiceState _currentState = Zalleren10ServiceState.NoBluetooth;
+        private Zalleren10ServiceState _currentState = Zalleren10ServiceState.BluetoothOff;
         private const string P10ServicePrefix = "p10_service_";
         private readonly Context _ctx;
         private IPreferencesInteractor _prefs;
@@ -35,13 +35,13 @@ namespace DorneLio.Droid.Interactor
             _ctx = ctx;
             _prefs = prefsInteractor;
             _credentialsAdmin = credentialInteractor;
-            _currentState = IsBluetoothEnabled() ? Zalleren10ServiceState.Rest : Zalleren10ServiceState.NoBluetooth;
+            _currentState = IsBluetoothEnabled() ? Zalleren10ServiceState.Ready : Zalleren10ServiceState.BluetoothOff;
         }
 
         public IServiceItem RetrieveZalleren10ServiceItem()
         {
             var cred = RetrieveP10Credential();
-            if (cred.CredType == CredentialType.NoCredentialType)
+            if (cred.CredType == CredentialType.Unassigned)
                 return new EmptyServiceItem();
 
             var smartId = ((Zalleren10Credential) cred).SmartCredential;
@@ -53,9 +53,9 @@ namespace DorneLio.Droid.Interactor
         {
             switch (serviceItem.ServiceItemType)
             {
-                case ServiceType.Smartphone:
+                case ServiceType.Zalleren10Credential:
                     var cred = RetrieveP10Credential();
-                    if (cred.CredType == CredentialType.ZallerenConnect10)
+                    if (cred.CredType == CredentialType.Zalleren10Smart)
                     {
                         var deleteCredential = _credentialsAdmin.DeleteCredential(cred, _deviceId);
                         if (!deleteCredential)
@@ -68,7 +68,7 @@ namespace DorneLio.Droid.Interactor
 
         private ICredential RetrieveP10Credential()
         {
-            var prefDevice = _prefs.RetrievePreference(SettingsKeys.LocalAssignedDeviceId.ToString());
+            var prefDevice = _prefs.RetrievePreference(SettingsKeys.LocalDeviceId.ToString());
             if (prefDevice.Length == 0)
             {
                 _deviceId = "";
@@ -76,15 +76,15 @@ namespace DorneLio.Droid.Interactor
             }
 
             _deviceId = prefDevice;
-            return _credentialsAdmin.RetrieveLocalCredential(CredentialType.ZallerenConnect10, prefDevice);
+            return _credentialsAdmin.RetrieveLocalCredential(CredentialType.Zalleren10Smart, prefDevice);
         }
 
         public bool UpdateZalleren10ServiceState(IServiceItem serviceItem, Zalleren10ServiceState newP10State)
         {
-            if (serviceItem.ServiceItemType != ServiceType.Smartphone)
+            if (serviceItem.ServiceItemType != ServiceType.Zalleren10Credential)
                 return false;
 
-            if (newP10State == Zalleren10ServiceState.Rest || newP10State == Zalleren10ServiceState.Success)
+            if (newP10State == Zalleren10ServiceState.Ready || newP10State == Zalleren10ServiceState.AccessGranted)
             {
                 if (!VerifyBlePermissions())
                     return false;
@@ -180,7 +180,7 @@ namespace DorneLio.Droid.Interactor
             var service = new Intent(_ctx, typeof(BleServiceInteractor));
             service.SetAction("DorneLio_Droid.action.STOP_SERVICE");
             _ctx.StartService(service);
-            _prefs.AddPreference(SettingsKeys.BleServiceRunning.ToString(),
+            _prefs.AddPreference(SettingsKeys.BleInBackground.ToString(),
                 BackgroundServiceRunningStates.Stopped.ToString());
             return true;
         }

@@ -85,28 +85,28 @@ namespace DorneLio.Droid
             var prefInteractor = new PreferencesInteractor();
             switch (newBgState)
             {
-                case BackgroundServiceRunningStates.ShuttingDown:
+                case BackgroundServiceRunningStates.Stopping:
                     _logger.Debug("Background service is stopping.");
-                    prefInteractor.AddPreference(SettingsKeys.BleServiceRunning.ToString(),
+                    prefInteractor.AddPreference(SettingsKeys.BleInBackground.ToString(),
                         BackgroundServiceRunningStates.Stopped.ToString());
                     break;
-                case BackgroundServiceRunningStates.Searching:
+                case BackgroundServiceRunningStates.NotifyAccessDenied:
                     UpdateSignalled?.Invoke(this,
-                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.InSearch));
+                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.AccessDenied));
                     break;
-                case BackgroundServiceRunningStates.Connecting:
+                case BackgroundServiceRunningStates.BleChipIsTransmitting:
                     UpdateSignalled?.Invoke(this,
-                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.InConnecting));
+                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.Connecting));
                     break;
-                case BackgroundServiceRunningStates.Transferring:
+                case BackgroundServiceRunningStates.NotifyAccessPermitted:
                     UpdateSignalled?.Invoke(this,
-                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.InTransferring));
+                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.AccessGranted));
                     break;
-                case BackgroundServiceRunningStates.Authenticating:
+                case BackgroundServiceRunningStates.VerificationRequired:
                     UpdateSignalled?.Invoke(this,
-                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.InAuthenticating));
+                        new Zalleren10ServiceEventArgs(0, Guid.Empty, Zalleren10ServiceState.AuthenticationRequired));
                     break;
-                case BackgroundServiceRunningStates.Started:
+                case BackgroundServiceRunningStates.Running:
                 case BackgroundServiceRunningStates.Stopped:
                     break;
             }
@@ -129,14 +129,14 @@ namespace DorneLio.Droid
 
             UpdateSignalled?.Invoke(this,
                 new Zalleren10ServiceEventArgs(0, Guid.Empty,
-                    newState == Android.Bluetooth.State.On ? Zalleren10ServiceState.Rest : Zalleren10ServiceState.NoBluetooth));
+                    newState == Android.Bluetooth.State.On ? Zalleren10ServiceState.Ready : Zalleren10ServiceState.BluetoothOff));
         }
 
         private void ActionPossibleBleBackgroundStart(Context ctx)
         {
             var dFactory = new DependencyFactory();
             var prefInteractor = new PreferencesInteractor();
-            var prevRunState = prefInteractor.RetrievePreference(SettingsKeys.LocalSmartCredential.ToString());
+            var prevRunState = prefInteractor.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
             if (prevRunState.Length == 0) 
                 return;
 
@@ -146,7 +146,7 @@ namespace DorneLio.Droid
 
             var keyValueParameters = new Dictionary<string, string>
                 {
-                    {SettingsKeys.LocalSmartCredential.ToString(), prevRunState}
+                    {SettingsKeys.Zalleren10Credential.ToString(), prevRunState}
                 };
             var startedOk = serviceItemsPresenter.StartBleBackgroundService(keyValueParameters);
             if (!startedOk)

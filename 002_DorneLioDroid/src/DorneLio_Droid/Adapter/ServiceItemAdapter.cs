@@ -14,6 +14,7 @@ using DorneLio.Core.EvtArgs;
 using DorneLio.Core.Presenter;
 using DorneLio.Droid.Interactor;
 using DorneLio.Core.Entity;
+using DorneLio.Droid.Adapters;
 
 namespace DorneLio.Droid
 {
@@ -36,14 +37,14 @@ namespace DorneLio.Droid
             _presenter.LocalAuthenticationResult += (sender, e) =>
             {
                 var newState = e.CompletedOk
-                    ? Zalleren10ServiceState.LocalAuthenticationSucceeded
-                    : Zalleren10ServiceState.LocalAuthenticationFailed;
+                    ? Zalleren10ServiceState.AuthenticationSucceeded
+                    : Zalleren10ServiceState.AuthenticationFailed;
                 var updatedItem = _presenter.GetItemAtRow(_authenticationPendingIdx) 
                                                    as Zalleren10ServiceItem ?? 
                                            new Zalleren10ServiceItem(
-                                               Zalleren10ServiceState.Disabled, "","","",Guid.Empty);
-                var args = updatedItem.ServiceState == Zalleren10ServiceState.Disabled
-                    ? new Zalleren10ServiceEventArgs(-1, Guid.Empty, Zalleren10ServiceState.Disabled)
+                                               Zalleren10ServiceState.Unassigned, "","","",Guid.Empty);
+                var args = updatedItem.ServiceState == Zalleren10ServiceState.Unassigned
+                    ? new Zalleren10ServiceEventArgs(-1, Guid.Empty, Zalleren10ServiceState.Unassigned)
                     : new Zalleren10ServiceEventArgs(_authenticationPendingIdx, updatedItem.SmartCredential, newState);
                 DidReceiveLocalAuthenticationResult?.Invoke(this, args);
                 _authenticationPendingIdx = -1;
@@ -83,7 +84,7 @@ namespace DorneLio.Droid
             }
 
 
-            if (item.ServiceItemType == ServiceType.Zalleren10Service)
+            if (item.ServiceItemType == ServiceType.Zalleren10Credential)
             {
                 if (DidFindBleService != null)
                 {
@@ -114,20 +115,20 @@ namespace DorneLio.Droid
             var item = _presenter.GetItemAtRow(rowIdx);
 
             if (item == null) return;
-            if (item.ServiceItemType != ServiceType.Zalleren10Service) return;
+            if (item.ServiceItemType != ServiceType.Zalleren10Credential) return;
             var p10Item = item as Zalleren10ServiceItem;
             if (p10Item == null) return;
             var curState = p10Item.ServiceState;
 
             switch (curState)
             {
-                case Zalleren10ServiceState.Enabled:
+                case Zalleren10ServiceState.BluetoothOff:
                     _presenter.EnableBluetooth();
                     break;
-                case Zalleren10ServiceState.GattConnectionChanged:
-                case Zalleren10ServiceState.GattConnectionFailed:
+                case Zalleren10ServiceState.AccessTimedOut:
+                case Zalleren10ServiceState.AccessDenied:
 
-                    p10Item.ServiceState = Zalleren10ServiceState.Acquired;
+                    p10Item.ServiceState = Zalleren10ServiceState.Ready;
                     UpdateZalleren10ServiceState(rowIdx, p10Item.ServiceState);
                     break;
             }
@@ -141,7 +142,7 @@ namespace DorneLio.Droid
         {
             if (rowIdx < 0) return;
             var item = _presenter.GetItemAtRow(rowIdx);
-            if (item.ServiceItemType != ServiceType.Zalleren10Service) return;
+            if (item.ServiceItemType != ServiceType.Zalleren10Credential) return;
 
             var wasUpdated = _presenter.UpdateP10ServiceState(item, newState);
             if (wasUpdated == false)
@@ -188,8 +189,8 @@ namespace DorneLio.Droid
             if (wasStarted == false)
             {
                 // The prompt (lock screen) failed to appear, so report the authentication as failed.
-                var updatedItem = _presenter.GetItemAtRow(rowIdx) as Zalleren10ServiceItem ?? new Zalleren10ServiceItem(Zalleren10ServiceState.Disabled,"","","",Guid.Empty);
-                var args = new Zalleren10ServiceEventArgs(rowIdx, updatedItem.SmartCredential, Zalleren10ServiceState.LocalAuthenticationFailed);
+                var updatedItem = _presenter.GetItemAtRow(rowIdx) as Zalleren10ServiceItem ?? new Zalleren10ServiceItem(Zalleren10ServiceState.Unassigned,"","","",Guid.Empty);
+                var args = new Zalleren10ServiceEventArgs(rowIdx, updatedItem.SmartCredential, Zalleren10ServiceState.AuthenticationFailed);
                 DidReceiveLocalAuthenticationResult?.Invoke(this, args);
             }
         }

@@ -201,8 +201,8 @@ namespace DorneLio.Droid
         {
             var factory = new DependencyFactory();
             var router = factory.CreateViewRouter();
-            var dest = router.DeriveDestination(ViewScene.Settings);
-            if (dest != ViewScene.WelcomeActivity)
+            var dest = router.DeriveDestination(ViewScene.SettingsSceneAddButton);
+            if (dest != ViewScene.WelcomeScene)
             {
                 return;
             }
@@ -249,8 +249,8 @@ namespace DorneLio.Droid
         private void StartTransfer()
         {
             var prefsInteractor = new PreferencesInteractor();
-            var smartCredentials = prefsInteractor.RetrievePreference(SettingsKeys.SmartCredentials.ToString());
-            var deviceName = prefsInteractor.RetrievePreference(SettingsKeys.Device.ToString());
+            var smartCredentials = prefsInteractor.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
+            var deviceName = prefsInteractor.RetrievePreference(SettingsKeys.LocalDeviceId.ToString());
 
             var url = TransferCredentialBaseUrl.Replace("{credential}", smartCredentials);
             url = url.Replace("{device}", deviceName);
@@ -423,7 +423,7 @@ namespace DorneLio.Droid
                         else
                         {
                             var prefInteractor = new PreferencesInteractor();
-                            var prefVal = prefInteractor.RetrievePreference(SettingsKeys.PreferDarkTheme.ToString());
+                            var prefVal = prefInteractor.RetrievePreference(SettingsKeys.LightColourTheme.ToString());
                             if (prefVal.Length == 0)
                             {
                                 prefVal = false.ToString();
@@ -436,7 +436,7 @@ namespace DorneLio.Droid
                         break;
                     case 2: //'Cache credentials' switch
                         var prefInteractor2 = new PreferencesInteractor();
-                        var prefVal2 = prefInteractor2.RetrievePreference(SettingsKeys.PreferDarkTheme.ToString());
+                        var prefVal2 = prefInteractor2.RetrievePreference(SettingsKeys.LightColourTheme.ToString());
                         if (prefVal2.Length == 0)
                         {
                             prefVal2 = false.ToString();
@@ -458,11 +458,11 @@ namespace DorneLio.Droid
             if(switchOn)
             {
                 var preferences = new PreferencesInteractor();
-                var stringCredential = preferences.RetrievePreference(SettingsKeys.SmartCredentials.ToString());
+                var stringCredential = preferences.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
                 if (stringCredential.Length > 0)
                 {
                     var kvp = new Dictionary<string, string>
-                        {{SettingsKeys.SmartCredentials.ToString(), stringCredential}};
+                        {{SettingsKeys.Zalleren10Credential.ToString(), stringCredential}};
                     result = _services.StartBleBackgroundService(kvp);
                 }
                 else
@@ -480,7 +480,7 @@ namespace DorneLio.Droid
         private void ConfigureThemeColours(bool switchOn)
         {
             var prefsHandler = new PreferencesInteractor();
-            prefsHandler.AddPreference(SettingsKeys.PreferDarkTheme.ToString(), switchOn.ToString());
+            prefsHandler.AddPreference(SettingsKeys.LightColourTheme.ToString(), switchOn.ToString());
             if (!(_parent.Context is Android.App.Activity settingsActivity)) return;
 
             settingsActivity.Recreate();

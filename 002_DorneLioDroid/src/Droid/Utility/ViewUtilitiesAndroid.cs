@@ -82,7 +82,7 @@ namespace DorneLio.Droid.Interactor
 		public static bool UsesLightTheme()
 		{
 			var prefStore = new PreferencesInteractor();
-			return (prefStore.RetrievePreference(SettingsKeys.UsesLightTheme.ToString()).Equals(true.ToString()));
+			return (prefStore.RetrievePreference(SettingsKeys.LightColourTheme.ToString()).Equals(true.ToString()));
 		}
 
 		static Drawable SelectCurrentBackgroundPattern(Activity context)
@@ -112,17 +112,17 @@ namespace DorneLio.Droid.Interactor
         public static int GetHandImage(Zalleren10ServiceState serviceState)
         {
 			switch (serviceState) {
-				case Zalleren10ServiceState.Running:
+				case Zalleren10ServiceState.Ready:
                     return UsesLightTheme() ? Resource.Drawable.key_prob_hand_wind_skin_light : Resource.Drawable.key_prob_hand_wind_skin;
-				case Zalleren10ServiceState.RunningVerificationRequired:
+				case Zalleren10ServiceState.AuthenticationRequired:
                     return UsesLightTheme() ? Resource.Drawable.key_prob_hand_wind_green_light : Resource.Drawable.key_prob_hand_wind_green;
-                case Zalleren10ServiceState.RunningSuccess:
+                case Zalleren10ServiceState.AccessGranted:
                     return UsesLightTheme() ? Resource.Drawable.key_prob_hand_wind_skin_light : Resource.Drawable.key_prob_hand_wind_skin;
-                case Zalleren10ServiceState.RunningPairing:
+                case Zalleren10ServiceState.Connecting:
                     return UsesLightTheme() ? Resource.Drawable.key_prob_hand_wind_blue_light : Resource.Drawable.key_prob_hand_wind_blue;
-                case Zalleren10ServiceState.Stopped:
+                case Zalleren10ServiceState.BluetoothOff:
                     return UsesLightTheme() ? Resource.Drawable.key_prob_hand_wind_greyed_light : Resource.Drawable.key_prob_hand_wind_greyed;
-                case Zalleren10ServiceState.RunningDenied:
+                case Zalleren10ServiceState.AccessDenied:
                     return UsesLightTheme() ? Resource.Drawable.key_prob_hand_wind_red_light : Resource.Drawable.key_prob_hand_wind_red;
 				default:
                     return UsesLightTheme() ? Resource.Drawable.key_prob_hand_wind_skin_light : Resource.Drawable.key_prob_hand_wind_skin;

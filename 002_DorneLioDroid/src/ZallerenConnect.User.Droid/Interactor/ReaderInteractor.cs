@@ -174,16 +174,16 @@ namespace DorneLio.Droid.Interactor
                         {
                             var chrData = chr.GetValue();
 
-                            var accessResult = AccessResult.Failed;
+                            var accessResult = AccessResult.Unspecified;
 
-                            if (chrData.Length == 0) accessResult = AccessResult.InvalidToken;
+                            if (chrData.Length == 0) accessResult = AccessResult.Denied;
                             else switch (chrData[0])
                             {
                                 case 1:
-                                    accessResult = AccessResult.Granted;
+                                    accessResult = AccessResult.Permitted;
                                     break;
                                 case 2:
-                                    accessResult = AccessResult.InvalidToken;
+                                    accessResult = AccessResult.Denied;
                                     break;
                             }
 

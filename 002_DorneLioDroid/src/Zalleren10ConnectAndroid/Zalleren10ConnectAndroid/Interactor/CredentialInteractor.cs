@@ -20,7 +20,7 @@ namespace DorneLio.Droid.Interactor
         {
             switch (credential.CredType)
             {
-                case CredentialType.ZallerenConnect10:
+                case CredentialType.Zalleren10Smart:
                     return AddZalleren10Credential((Zalleren10Credential) credential);
                 default:
                     return false;
@@ -29,20 +29,20 @@ namespace DorneLio.Droid.Interactor
 
         private bool AddZalleren10Credential(Zalleren10Credential cred)
         {
-            return _preferences.AddPreference(SettingsKeys.LocalSmartCredential.ToString(),
+            return _preferences.AddPreference(SettingsKeys.Zalleren10Credential.ToString(),
                 cred.SmartCredential.ToString());
         }
 
         public bool DeleteCredential(ICredential credential, string deviceId)
         {
             //Remove all p10 credentials from the local (phone) machine
-            _preferences.RemovePreference(SettingsKeys.LocalSmartCredential.ToString());
+            _preferences.RemovePreference(SettingsKeys.Zalleren10Credential.ToString());
             return true;
         }
 
         public ICredential RetrieveLocalCredential(CredentialType credType, string deviceId)
         {
-            if (credType != CredentialType.ZallerenConnect10)
+            if (credType != CredentialType.Zalleren10Smart)
                 return new EmptyCredential();
 
             IPreferencesInteractor tmp = _preferences;
@@ -54,7 +54,7 @@ namespace DorneLio.Droid.Interactor
                 return new EmptyCredential();
             }
 
-            var deviceIdStr = tmp.RetrievePreference(SettingsKeys.LocalSmartCredential.ToString());
+            var deviceIdStr = tmp.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
             Guid smartCred;
             bool parsedCred;
 
@@ -72,7 +72,7 @@ namespace DorneLio.Droid.Interactor
 
             var p10Cred = new Zalleren10Credential
             {
-                CredType = deviceIdStr.Length > 0 ? CredentialType.ZallerenConnect10 : CredentialType.NoCredentialType,
+                CredType = deviceIdStr.Length > 0 ? CredentialType.Zalleren10Smart : CredentialType.Unassigned,
                 DeviceId = phoneAssignedDeviceId,
                 SmartCredential = smartCred
             };

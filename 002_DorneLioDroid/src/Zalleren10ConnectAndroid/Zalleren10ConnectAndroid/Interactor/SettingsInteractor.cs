@@ -4,7 +4,6 @@ using System.Linq;
 using NLog;
 using DorneLio.Core.Contracts;
 using DorneLio.Core.Entity;
-using DorneLio.Droid.Presenter;
 
 namespace DorneLio.Droid.Interactor
 {
@@ -36,10 +35,10 @@ namespace DorneLio.Droid.Interactor
 
             _credentialSettingsDesc = new Dictionary<ServiceType, string>
             {
-                {ServiceType.None, ""},
-                {ServiceType.BleBackgroundService, BleBackgroundContentKey},
-                {ServiceType.Smartphone, "SettingsSmartphoneBleCredential"},
-                {ServiceType.TransferCredential, "TransferCredentialLabel"}
+                {ServiceType.Unassigned, ""},
+                {ServiceType.AndroidBackground, BleBackgroundContentKey},
+                {ServiceType.Zalleren10Credential, "SettingsSmartphoneBleCredential"},
+                {ServiceType.AndroidMigrateCredential, "TransferCredentialLabel"}
             };
 
             _logger = LogManager.GetCurrentClassLogger();
@@ -62,7 +61,7 @@ namespace DorneLio.Droid.Interactor
             switch (sectionIdx)
             {
                 case AppSectionIdx:
-                    if (HasLocalP10Credential().CredType == CredentialType.ZallerenConnect10)
+                    if (HasLocalP10Credential().CredType == CredentialType.Zalleren10Smart)
                         return 3;
                     return 1;
 
@@ -70,7 +69,7 @@ namespace DorneLio.Droid.Interactor
                     return 1;
 
                 case CredentialsSectionIdx:
-                    if (HasLocalP10Credential().CredType != CredentialType.ZallerenConnect10)
+                    if (HasLocalP10Credential().CredType != CredentialType.Zalleren10Smart)
                         return 0;
                     return 1;
 
@@ -90,24 +89,24 @@ namespace DorneLio.Droid.Interactor
                 case CredentialsSectionIdx:
                     //Must only be 1 row, use var for the credential type
                     var localCred = HasLocalP10Credential();
-                    if (localCred.CredType != CredentialType.ZallerenConnect10)
+                    if (localCred.CredType != CredentialType.Zalleren10Smart)
                         return "";
 
-                    return GetCredentialSettingDescription(rowIdx, ServiceType.Smartphone);
+                    return GetCredentialSettingDescription(rowIdx, ServiceType.Zalleren10Credential);
 
                 case AppSectionIdx:
                     switch (rowIdx)
                     {
                         case 1:
                             var credType = HasLocalP10Credential();
-                            if (credType.CredType == CredentialType.ZallerenConnect10)
-                                return _credentialSettingsDesc[ServiceType.BleBackgroundService];
+                            if (credType.CredType == CredentialType.Zalleren10Smart)
+                                return _credentialSettingsDesc[ServiceType.AndroidBackground];
 
                             return AppearanceContentKey;
                         case 2:
                             return AppearanceContentKey;
                         case 3:
-                            return _credentialSettingsDesc[ServiceType.TransferCredential];
+                            return _credentialSettingsDesc[ServiceType.AndroidMigrateCredential];
                     }
 
                     break;
@@ -131,7 +130,7 @@ namespace DorneLio.Droid.Interactor
 
         private string GetCredentialSettingDescription(int rowIdx, ServiceType serviceType)
         {
-            if (serviceType == ServiceType.None)
+            if (serviceType == ServiceType.Unassigned)
                 return "";
             if (RowIdxOk(0, rowIdx))
                 if (_credentialSettingsDesc.ContainsKey(serviceType))
@@ -156,11 +155,11 @@ namespace DorneLio.Droid.Interactor
             switch (sectionIdx)
             {
                 case AppSectionIdx:
-                    return rowIdx < _credentialSettingsDesc.Keys.Count(k => k != ServiceType.None) + 1;
+                    return rowIdx < _credentialSettingsDesc.Keys.Count(k => k != ServiceType.Unassigned) + 1;
                 case PrivacyPolicySectionIdx:
                     return rowIdx == 1;
                 case CredentialsSectionIdx:
-                    return rowIdx < _credentialSettingsDesc.Keys.Count(k => k != ServiceType.None);
+                    return rowIdx < _credentialSettingsDesc.Keys.Count(k => k != ServiceType.Unassigned);
             }
 
             return false;
@@ -168,11 +167,11 @@ namespace DorneLio.Droid.Interactor
 
         private ICredential HasLocalP10Credential()
         {
-            var prefDevice = _preferences.RetrievePreference(SettingsKeys.LocalAssignedDeviceId.ToString());
+            var prefDevice = _preferences.RetrievePreference(SettingsKeys.LocalDeviceId.ToString());
             if (prefDevice.Length == 0)
                 return new EmptyCredential();
 
-            return _credential.RetrieveLocalCredential(CredentialType.ZallerenConnect10, prefDevice);
+            return _credential.RetrieveLocalCredential(CredentialType.Zalleren10Smart, prefDevice);
         }
     }
 }
