@@ -106,11 +106,25 @@ namespace Android.App
         {
             IsResumed = true;
             OnResume();
+            if (Window.CurrentFocus == null)
+            {
+                // As when the window gains focus: the first focusable view takes it.
+                FirstFocusable(_content)?.RequestFocus();
+            }
             if (_menu == null && !IsDestroyed)
             {
                 _menu = new Menu();
                 OnCreateOptionsMenu(_menu);
             }
+        }
+
+        private static View FirstFocusable(View view)
+        {
+            if (view.Focusable && view.IsShown)
+            {
+                return view;
+            }
+            return (view as ViewGroup)?.Children.Select(FirstFocusable).FirstOrDefault(v => v != null);
         }
 
         internal void PerformPause()

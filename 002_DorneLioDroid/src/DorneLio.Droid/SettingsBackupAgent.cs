@@ -11,7 +11,7 @@ namespace DorneLio.Droid
 
         public override void OnCreate()
         {
-            var helper = new SharedPreferencesBackupHelper(this, new string[]{Core.Contracts.SettingsKeys.Zalleren10Credential.ToString()});
+            var helper = new SharedPreferencesBackupHelper(this, new string[]{"DorneLio"});
             AddHelper(ZallerenConnectPrefsBackupKey, helper);
         }
     }
