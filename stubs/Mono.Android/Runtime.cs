@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Threading;
 using System.Xml.Linq;
 using Android.App;
@@ -42,7 +43,8 @@ namespace Android.Runtime
         private static readonly Dictionary<string, string> _strings = new Dictionary<string, string>();
         private static readonly Dictionary<string, SharedPreferences> _preferences = new Dictionary<string, SharedPreferences>();
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> _receivers = new List<(BroadcastReceiver, IntentFilter, Context)>();
-        private static readonly Dictionary<Type, Service> _services = new Dictionary<Type, Service>();
+        private static readonly Dictionary<string, Service> _services = new Dictionary<string, Service>();
+        private static readonly Dictionary<string, AppProcess> _processes = new Dictionary<string, AppProcess>();
         private static int _startId;
 
         public static TextWriter Out { get; set; } = Console.Out;
@@ -234,7 +236,7 @@ namespace Android.Runtime
 
         public static void StartActivity(Context from, Intent intent, int requestCode)
         {
-            var type = intent.ComponentType;
+            var type = intent.ComponentType == null ? null : App.GetType(intent.ComponentType.FullName);
             var asker = from as Activity;
             if (type == null)
             {
@@ -424,10 +426,10 @@ namespace Android.Runtime
             }
             Post(() =>
             {
-                if (!_services.TryGetValue(type, out var service))
+                if (!_services.TryGetValue(type.FullName, out var service))
                 {
-                    service = (Service)Activator.CreateInstance(type);
-                    _services[type] = service;
+                    service = (Service)Activator.CreateInstance(InItsProcess(type));
+                    _services[type.FullName] = service;
                     service.OnCreate();
                 }
                 service.OnStartCommand(intent, 0, ++_startId);
@@ -435,13 +437,50 @@ namespace Android.Runtime
             return new ComponentName(PackageName, type.FullName);
         }
 
+        /// <summary>
+        /// A service declared with its own process (Process = ":name") runs there: the app's code is
+        /// loaded again for it, with statics of its own, as in a second process of the same app.
+        /// </summary>
+        private static Type InItsProcess(Type type)
+        {
+            var process = type.GetCustomAttribute<ServiceAttribute>()?.Process;
+            if (string.IsNullOrEmpty(process) || !process.StartsWith(":"))
+            {
+                return App.GetType(type.FullName);
+            }
+            if (!_processes.TryGetValue(process, out var loaded))
+            {
+                loaded = new AppProcess(process, Path.GetDirectoryName(App.Location));
+                _processes[process] = loaded;
+            }
+            return loaded.LoadFromAssemblyPath(App.Location).GetType(type.FullName);
+        }
+
+        private sealed class AppProcess : AssemblyLoadContext
+        {
+            private readonly string _directory;
+
+            public AppProcess(string name, string directory) : base(name)
+            {
+                _directory = directory;
+            }
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                // The phone (this stand-in) is one for all processes; the app's own code is loaded anew.
+                var path = Path.Combine(_directory, name.Name + ".dll");
+                return name.Name != typeof(Device).Assembly.GetName().Name && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
         public static void StopService(Service service)
         {
             Post(() =>
             {
-                if (_services.TryGetValue(service.GetType(), out var running) && running == service)
+                var name = service.GetType().FullName;
+                if (_services.TryGetValue(name, out var running) && running == service)
                 {
-                    _services.Remove(service.GetType());
+                    _services.Remove(name);
                     foreach (var id in Notifications.Where(n => n.Value.Owner == service).Select(n => n.Key).ToList())
                     {
                         Notifications.Remove(id);

@@ -284,7 +284,7 @@ namespace DorneLio.Droid.Interactor
 
         void StopThisService()
         {
-            SendBroadcast(BackgroundServiceRunningStates.Stopped);
+            SendBroadcast(BackgroundServiceRunningStates.Stopping);
 			    _blePresenter?.StopScanning();
 				if (_blePresenter != null) {
 					_blePresenter.Close();

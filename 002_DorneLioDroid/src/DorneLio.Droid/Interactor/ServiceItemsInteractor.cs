@@ -172,7 +172,14 @@ namespace DorneLio.Droid.Interactor
 
         public bool StartBleBackgroundService(IDictionary<string, string> keyValueParameters)
         {
-            return false;
+            var service = new Intent(_ctx, typeof(BleServiceInteractor));
+            service.SetAction(BleServiceInteractor.StartServiceAction);
+            foreach (var kvp in keyValueParameters)
+                service.PutExtra(kvp.Key, kvp.Value);
+            _ctx.StartForegroundService(service);
+            _prefs.AddPreference(SettingsKeys.BleInBackground.ToString(),
+                BackgroundServiceRunningStates.Running.ToString());
+            return true;
         }
 
         public bool StopBleBackgroundService()
@@ -187,7 +194,8 @@ namespace DorneLio.Droid.Interactor
 
         public bool IsBleBackgroundServiceRunning()
         {
-            return false;
+            return _prefs.RetrievePreference(SettingsKeys.BleInBackground.ToString()) ==
+                   BackgroundServiceRunningStates.Running.ToString();
         }
 
 

@@ -494,6 +494,8 @@ namespace DorneLio.Droid.Interactor
                 _peripheralsFound.Clear();
                 _targetPeripheralIdx = -1;
             }
+
+            ReaderDelegate?.DeviceReset();
         }
 
         public void GattErrorCrash()
