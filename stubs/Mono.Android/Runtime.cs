@@ -67,6 +67,7 @@ namespace Android.Runtime
         public static bool ScreenLockSet { get; set; } = true;
 
         public static Activity Top => Activities.LastOrDefault();
+        private const int PermissionAnswerMs = 200;
         public static bool IsUiThread => Thread.CurrentThread == _uiThread;
 
         /// <summary>Starts the phone for the app in the given assembly, reading its shipped files from appDirectory.</summary>
@@ -360,8 +361,9 @@ namespace Android.Runtime
                 GrantedPermissions.UnionWith(asked);
             }
             Out.WriteLine($"permission asked: {string.Join(", ", permissions)} -> allowed");
-            Post(() => activity.OnRequestPermissionsResult(requestCode, permissions,
-                permissions.Select(_ => Android.Content.PM.Permission.Granted).ToArray()));
+            // The user's tap on "Allow" comes a moment after the question, as on a phone.
+            Later(PermissionAnswerMs, () => Post(() => activity.OnRequestPermissionsResult(requestCode, permissions,
+                permissions.Select(_ => Android.Content.PM.Permission.Granted).ToArray())));
         }
 
         public static bool IsGranted(string permission)

@@ -395,6 +395,7 @@ namespace Android.Support.V7.Widget
     public class RecyclerView : ViewGroup
     {
         private Adapter _adapter;
+        private bool _layoutPending;
 
         public RecyclerView(Context context) : base(context)
         {
@@ -430,8 +431,8 @@ namespace Android.Support.V7.Widget
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual int GetItemViewType(int position) => 0;
 
-            public void NotifyDataSetChanged() => Recycler?.Layout();
-            public void NotifyItemChanged(int position) => Recycler?.Layout();
+            public void NotifyDataSetChanged() => Recycler?.RequestLayout();
+            public void NotifyItemChanged(int position) => Recycler?.RequestLayout();
         }
 
         public void SetLayoutManager(LayoutManager layout)
@@ -442,13 +443,28 @@ namespace Android.Support.V7.Widget
         {
             _adapter = adapter;
             adapter.Recycler = this;
-            Layout();
+            RequestLayout();
         }
 
         public Adapter GetAdapter() => _adapter;
 
+        /// <summary>As Android does, changes asked for in one turn of the UI thread get one layout pass, after it.</summary>
+        internal void RequestLayout()
+        {
+            if (_layoutPending)
+            {
+                return;
+            }
+            _layoutPending = true;
+            Device.Post(() =>
+            {
+                _layoutPending = false;
+                Layout();
+            });
+        }
+
         /// <summary>A layout pass: a view holder per row, every row bound.</summary>
-        internal void Layout()
+        private void Layout()
         {
             RemoveAllViews();
             int count = _adapter.ItemCount;

@@ -3,6 +3,7 @@ using Xunit;
 
 namespace DorneLio.Tests.App
 {
+    [Collection("host")]
     public class HomeAndSettingsJobTests
     {
         [Fact]

@@ -50,9 +50,11 @@ namespace DorneLio.Tests.Helpers
         /// <summary>The text of the screen printed for the n-th "screen" command (from the end when negative).</summary>
         public static string Screen(string output, int n = -1)
         {
-            var screens = output.Split("> screen\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
+            var screens = Screens(output);
             return screens[n < 0 ? screens.Length + n : n];
         }
+
+        public static string[] Screens(string output) => output.Split("> screen\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
 
         /// <summary>Registers this phone's credential with the portal through the app, from a link.</summary>
         public string Register() => Run($"launch paxtonkey://register?{Credential}", "tap submitbutton", "wait 2000", "tap closebutton", "wait 300");

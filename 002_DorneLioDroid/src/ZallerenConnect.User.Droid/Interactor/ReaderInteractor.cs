@@ -304,7 +304,7 @@ namespace DorneLio.Droid.Interactor
                 if (_cancellationTokenSource != null)
                 {
                     _logger.Error("There is already a scan starting soon");
-                    return false;
+                    return true;
                 }
 
                 var delay = Convert.ToInt32(MinimumScanStartIntervalMs - intervalSinceLastScanMs);
