@@ -85,7 +85,6 @@ namespace Android.App
         public ScreenOrientation RequestedOrientation { get; set; }
         public IMenu Menu => _menu;
         public bool IsDestroyed { get; private set; }
-        public bool IsResumed { get; private set; }
         internal Activity Asker { get; private set; }
         internal int RequestCode { get; private set; }
         internal Result ResultCode { get; private set; } = Result.Canceled;
@@ -104,7 +103,6 @@ namespace Android.App
 
         internal void PerformResume()
         {
-            IsResumed = true;
             OnResume();
             if (Window.CurrentFocus == null)
             {
@@ -127,11 +125,7 @@ namespace Android.App
             return (view as ViewGroup)?.Children.Select(FirstFocusable).FirstOrDefault(v => v != null);
         }
 
-        internal void PerformPause()
-        {
-            IsResumed = false;
-            OnPause();
-        }
+        internal void PerformPause() => OnPause();
 
         internal void PerformDestroy()
         {
@@ -292,14 +286,6 @@ namespace Android.App
         public bool Cancelable { get; private set; } = true;
 
         public void Show() => Device.Dialog = this;
-
-        public void Dismiss()
-        {
-            if (Device.Dialog == this)
-            {
-                Device.Dialog = null;
-            }
-        }
 
         public class Builder : Java.Lang.Object
         {

@@ -349,8 +349,6 @@ namespace Android.OS
         internal void Put(string key, object value) => _values[key] = value;
 
         internal object Get(string key) => _values.TryGetValue(key, out var value) ? value : null;
-
-        public IEnumerable<string> KeySet() => _values.Keys.ToList();
     }
 
     public class VibrationEffect : Java.Lang.Object

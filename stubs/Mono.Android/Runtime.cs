@@ -492,8 +492,6 @@ namespace Android.Runtime
             });
         }
 
-        public static IEnumerable<Service> RunningServices => _services.Values;
-
         public static Type ManifestActivity(Func<ActivityAttribute, bool> which)
         {
             return App.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>() is ActivityAttribute a && which(a));

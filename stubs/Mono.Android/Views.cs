@@ -76,7 +76,6 @@ namespace Android.Views
         public View RootView => Parent == null ? this : Parent.RootView;
         public IBinder WindowToken => null;
         public bool IsFocused => (Context as Activity)?.Window.CurrentFocus == this;
-        public bool HasTouchListener => _touchListener != null;
 
         public event EventHandler Click;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
@@ -372,12 +371,6 @@ namespace Android.Views.InputMethods
 
     public class InputMethodManager : Java.Lang.Object
     {
-        public bool SoftInputShown { get; private set; }
-
-        public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags)
-        {
-            SoftInputShown = false;
-            return true;
-        }
+        public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags) => true;
     }
 }
