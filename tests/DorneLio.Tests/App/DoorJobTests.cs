@@ -48,8 +48,8 @@ namespace DorneLio.Tests.App
             {
                 var first = phone.Register();
                 Assert.Contains("permission asked: android.permission.ACCESS_FINE_LOCATION -> allowed", first);
-                var output = phone.Run("launch", "wait 300", "bluetooth off", "wait 300", "screen", "tap serviceItemSelected#0", "wait 300", "screen",
-                    $"reader -60 0 {Guid.NewGuid()}", "wait 9000", "screen");
+                var output = phone.Run(new[] { "launch", "wait 300", "bluetooth off", "wait 300", "screen", "tap serviceItemSelected#0", "wait 300", "screen",
+                    $"reader -60 0 {Guid.NewGuid()}" }.Concat(Watch).ToArray());
                 Assert.Contains("serviceItemSelected Button \"Turn on Bluetooth\"", Phone.Screen(output, 0));
                 Assert.Contains("image=key_prob_hand_wind_greyed", Phone.Screen(output, 0));
                 Assert.Contains("serviceName TextView \"Ready", Phone.Screen(output, 1));
