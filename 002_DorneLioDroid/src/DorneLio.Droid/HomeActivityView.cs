@@ -451,6 +451,7 @@ namespace DorneLio.Droid
                 case Zalleren10ServiceState.Ready:
                     if (!_bleIsAvailable)
                     {
+                        GattRestart();
                         BleAvailabilityChanged(true);
                     }
                     break;

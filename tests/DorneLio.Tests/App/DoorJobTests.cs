@@ -48,14 +48,20 @@ namespace DorneLio.Tests.App
             {
                 var first = phone.Register();
                 Assert.Contains("permission asked: android.permission.ACCESS_FINE_LOCATION -> allowed", first);
-                var output = phone.Run(new[] { "launch", "wait 300", "bluetooth off", "wait 300", "screen", "tap serviceItemSelected#0", "wait 300", "screen",
-                    $"reader -60 0 {Guid.NewGuid()}" }.Concat(Watch).ToArray());
+                // Off while the first scan runs (the radio drops it), then on by the card's button.
+                var output = phone.Run(new[] { "launch", "wait 8000", "bluetooth off", "wait 300", "screen", "tap serviceItemSelected#0", "wait 300", "screen",
+                    $"reader -60 0 {Guid.NewGuid()}" }.Concat(Watch).Concat(new[] { "reader off", $"reader -60 0 {phone.Credential}" }).Concat(Watch).ToArray());
                 Assert.Contains("serviceItemSelected Button \"Turn on Bluetooth\"", Phone.Screen(output, 0));
                 Assert.Contains("image=key_prob_hand_wind_greyed", Phone.Screen(output, 0));
                 Assert.Contains("serviceName TextView \"Ready", Phone.Screen(output, 1));
                 var denied = Phone.Screens(output).First(s => s.Contains("Access denied"));
                 Assert.Contains("serviceName TextView \"Access denied / The reader refused your credential.\" (invisible)", denied);
                 Assert.Contains("image=key_prob_hand_wind_red", denied);
+                Assert.Contains(Phone.Screens(output).Skip(6), s => s.Contains("Access granted"));
+
+                // Home opened while Bluetooth is off, then Bluetooth on from outside the app.
+                var offAtStart = phone.Run(new[] { "bluetooth off", "launch", "wait 1000", "bluetooth on", $"reader -60 0 {phone.Credential}" }.Concat(Watch).ToArray());
+                Assert.Contains(Phone.Screens(offAtStart), s => s.Contains("Access granted"));
             }
         }
 
