@@ -451,7 +451,7 @@ namespace DorneLio.Droid
                 case Zalleren10ServiceState.Ready:
                     if (!_bleIsAvailable)
                     {
-                        GattRestart();
+                        _blePresenter?.StopScanning();
                         BleAvailabilityChanged(true);
                     }
                     break;

@@ -86,7 +86,6 @@ namespace DorneLio.Droid.Interactor
             if (_bleCentralController.IsEnabled == false)
             {
                 _currentAvailability = false;
-                return;
             }
 
             if (_scanningCallback == null)
