@@ -57,7 +57,7 @@ namespace DorneLio.Tests.App
                 var denied = Phone.Screens(output).First(s => s.Contains("Access denied"));
                 Assert.Contains("serviceName TextView \"Access denied / The reader refused your credential.\" (invisible)", denied);
                 Assert.Contains("image=key_prob_hand_wind_red", denied);
-                Assert.Contains(Phone.Screens(output).Skip(6), s => s.Contains("Access granted"));
+                Assert.Contains(Phone.Screens(output).SkipWhile(s => !s.Contains("Access denied")), s => s.Contains("Access granted"));
 
                 // Home opened while Bluetooth is off, then Bluetooth on from outside the app.
                 var offAtStart = phone.Run(new[] { "bluetooth off", "launch", "wait 1000", "bluetooth on", $"reader -60 0 {phone.Credential}" }.Concat(Watch).ToArray());
