@@ -38,6 +38,7 @@ namespace DorneLio.Droid
         private bool _bleIsAvailable;
         private bool _paused;
         private bool _lastThemeSwitch;
+        private bool _homePrepared;
         private readonly Queue<Zalleren10PendingRequest> _stateQueue = new Queue<Zalleren10PendingRequest>();
         private int _bleServiceIdx = -1;
         private Guid _credential = Guid.Empty;
@@ -104,6 +105,12 @@ namespace DorneLio.Droid
                             {
                                 _logger.Info($"Restarted foreground service {name.FlattenToString()}.");
                             }
+                        }
+
+                        if (!_homePrepared)
+                        {
+                            _homePrepared = true;
+                            RunOnUiThread(() => PrepareHomeView());
                         }
                     }
                 });

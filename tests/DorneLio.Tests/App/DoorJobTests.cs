@@ -62,6 +62,12 @@ namespace DorneLio.Tests.App
                 // Home opened while Bluetooth is off, then Bluetooth on from outside the app.
                 var offAtStart = phone.Run(new[] { "bluetooth off", "launch", "wait 1000", "bluetooth on", $"reader -60 0 {phone.Credential}" }.Concat(Watch).ToArray());
                 Assert.Contains(Phone.Screens(offAtStart), s => s.Contains("Access granted"));
+
+                // Home opened again in one run: the permission is not asked again, yet home still follows Bluetooth.
+                var again = phone.Run(new[] { "launch", "wait 2000", "back", "wait 500", "launch", "wait 8000", "bluetooth off", "wait 500", "screen",
+                    "bluetooth on", "wait 500", $"reader -60 0 {phone.Credential}" }.Concat(Watch).ToArray());
+                Assert.Contains("serviceItemSelected Button \"Turn on Bluetooth\"", Phone.Screen(again, 0));
+                Assert.Contains(Phone.Screens(again), s => s.Contains("Access granted"));
             }
         }
 

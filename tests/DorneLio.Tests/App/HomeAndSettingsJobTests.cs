@@ -17,6 +17,12 @@ namespace DorneLio.Tests.App
                     "tap serviceItemSelected#0", "screen");
                 Assert.Contains("serviceItemSelected Button \"Open security settings\"", Phone.Screen(output, 0));
                 Assert.Contains("opened outside the app: android.settings.SECURITY_SETTINGS", Phone.Screen(output, 1));
+
+                // A home opened again in one run asks for the lock without the detour through settings.
+                var again = phone.Run("launch", "wait 2000", "back", "wait 500", "lock off", "launch", "wait 3000", "screen",
+                    "tap serviceItemSelected#0", "screen");
+                Assert.Contains("serviceItemSelected Button \"Open security settings\"", Phone.Screen(again, 0));
+                Assert.Contains("opened outside the app: android.settings.SECURITY_SETTINGS", Phone.Screen(again, 1));
             }
         }
 
