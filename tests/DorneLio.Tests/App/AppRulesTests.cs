@@ -1,4 +1,11 @@
 using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Android.Bluetooth;
+using Android.Runtime;
 using DorneLio.Core.Contracts;
 using DorneLio.Core.Entity;
 using DorneLio.Droid.Interactor;
@@ -44,6 +51,27 @@ namespace DorneLio.Tests.App
             Assert.Equal(device, found.DeviceId);
             Assert.IsType<EmptyCredential>(credentials.RetrieveLocalCredential(CredentialType.Zalleren10Smart, "not-a-device"));
             Assert.False(credentials.AddCredential(new EmptyCredential()));
+        }
+
+        [Fact]
+        public void TheStrongestReaderHeardIsTheTarget()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "dornelio-" + Guid.NewGuid().ToString("N"));
+            Device.Start(typeof(ReaderInteractor).Assembly, Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../002_DorneLioDroid/src/DorneLio.Droid")), data);
+            // Heard in this order; only the strongest asks for verification, so the result tells which was chosen.
+            BluetoothAdapter.DefaultAdapter.PutReaderInRange(new DoorReader { Rssi = -85, Mode = 0 });
+            BluetoothAdapter.DefaultAdapter.PutReaderInRange(new DoorReader { Rssi = -50, Mode = 1 });
+            BluetoothAdapter.DefaultAdapter.PutReaderInRange(new DoorReader { Rssi = -70, Mode = 0 });
+
+            var readers = new ReaderInteractor(Application.Context);
+            Assert.True(readers.StartScanningForReaders());
+            var heard = (IList)typeof(ReaderInteractor).GetField("_peripheralsFound", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(readers);
+            Assert.True(SpinWait.SpinUntil(() => heard.Count == 3, 10000));
+
+            var target = readers.IdentifyTargetPeripheral();
+            Assert.True(target.wasPeripheralFound);
+            Assert.True(target.doesRequiresVerification);
+            Directory.Delete(data, true);
         }
     }
 }

@@ -29,19 +29,6 @@ namespace DorneLio.Tests.App
         }
 
         [Fact]
-        public void TheStrongestReaderInRangeIsTheOneOpened()
-        {
-            using (var phone = new Phone())
-            {
-                phone.Register();
-                var output = phone.Run(new[] { $"reader -85 0 {Guid.NewGuid()}", $"reader -50 0 {phone.Credential}", $"reader -70 0 {Guid.NewGuid()}", "launch" }
-                    .Concat(Watch).ToArray());
-                Assert.Contains(Phone.Screens(output), s => s.Contains("Access granted"));
-                Assert.DoesNotContain(Phone.Screens(output), s => s.Contains("Access denied"));
-            }
-        }
-
-        [Fact]
         public void BluetoothOffThenOnByTheCardAndAReaderThatRefuses()
         {
             using (var phone = new Phone())
