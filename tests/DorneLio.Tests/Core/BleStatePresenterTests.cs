@@ -17,6 +17,8 @@ namespace DorneLio.Tests.Core
             public IReaderStateCallback ReaderDelegate { get; set; }
             public bool NeedsVerification;
             public bool DropConnection;
+            public bool DropInDiscovery;
+            public bool RefuseConnect;
             public AccessResult Answer = AccessResult.Permitted;
             public readonly BlockingCollection<string> Calls = new BlockingCollection<string>();
 
@@ -30,10 +32,11 @@ namespace DorneLio.Tests.Core
             public bool ConnectToTargetReader(Guid userCredential)
             {
                 Calls.Add("Connect");
+                if (RefuseConnect) return false;
                 Later(DropConnection ? ReaderDelegate.PeripheralConnectionEnded : ReaderDelegate.ConnectionSucceeded);
                 return true;
             }
-            public void DiscoverServicesOnConnectedPeripheral() { Calls.Add("Discover"); Later(ReaderDelegate.ServicesFound); }
+            public void DiscoverServicesOnConnectedPeripheral() { Calls.Add("Discover"); Later(DropInDiscovery ? ReaderDelegate.PeripheralConnectionEnded : ReaderDelegate.ServicesFound); }
             public void SetupAccessStatusNotification() { Calls.Add("Notify"); Later(ReaderDelegate.NotificationConfigured); }
             public void ApplyAccessTokenToReader()
             {
@@ -89,6 +92,14 @@ namespace DorneLio.Tests.Core
             Assert.Equal(BleStates.UpdatingUi, _presenter.CurrentState);
             _presenter.UserNotified();
             Assert.True(_presenter.CanStartScanning);
+
+            // With no view to tell, the result still ends the attempt.
+            var reader = new TestReader();
+            var bare = new BleStatePresenter(Guid.NewGuid(), reader);
+            Assert.True(bare.StartScanning());
+            bare.BluetoothPeripheralsFound();
+            Expect(reader.Calls, "Scan", "StopScan", "Connect", "Discover", "Notify", "Token");
+            Assert.True(SpinWait.SpinUntil(() => bare.CanStartScanning, 5000), $"stuck in {bare.CurrentState}");
         }
 
         [Fact]
@@ -110,16 +121,33 @@ namespace DorneLio.Tests.Core
             other.VerificationFailed();
             Expect(otherView.Events, "Ended");
             Assert.True(other.CanStartScanning);
+
+            // Confirmed, but the reader cannot be reached: the attempt is reset.
+            var refusing = new TestReader { NeedsVerification = true, RefuseConnect = true };
+            var third = new BleStatePresenter(Guid.NewGuid(), refusing);
+            Assert.True(third.StartScanning());
+            third.BluetoothPeripheralsFound();
+            Assert.True(SpinWait.SpinUntil(() => third.CurrentState == BleStates.BiometricVerification, 5000));
+            third.VerificationSucceeded();
+            Expect(refusing.Calls, "Scan", "StopScan", "Connect", "Reset");
+            Assert.True(SpinWait.SpinUntil(() => third.CanStartScanning, 5000), $"stuck in {third.CurrentState}");
         }
 
         [Fact]
-        public void ConnectionEndedWhileConnectingResets()
+        public void ConnectionEndedWhileConnectingOrDiscoveringResets()
         {
             _reader.DropConnection = true;
             ScanAndFind();
             Expect(_reader.Calls, "Scan", "StopScan", "Connect", "Reset");
             Expect(_view.Events, "Ended");
             Assert.True(_presenter.CanStartScanning);
+
+            // Dropped while its services are being discovered: the reader is reset, then scanning starts again.
+            var reader = new TestReader { DropInDiscovery = true };
+            var other = new BleStatePresenter(Guid.NewGuid(), reader);
+            Assert.True(other.StartScanning());
+            other.BluetoothPeripheralsFound();
+            Expect(reader.Calls, "Scan", "StopScan", "Connect", "Discover", "Reset", "Scan");
         }
     }
 }

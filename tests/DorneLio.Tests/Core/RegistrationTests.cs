@@ -56,9 +56,11 @@ namespace DorneLio.Tests.Core
         }
 
         [Fact]
-        public void UnparsableCredentialAndNoNetworkAreRefused()
+        public void UnparsableCredentialNoNetworkAndUnreachablePortalAreRefused()
         {
             Assert.Equal("P10ErrorInvalidCredential", Register("not-a-guid").ErrorMesgKey);
+            Environment.SetEnvironmentVariable(PortalSettings.PortalUrlVariable, $"http://127.0.0.1:{FreePort.Next()}/");
+            Assert.Equal("P10RegistrationResponseServerDown", Register(Guid.NewGuid().ToString()).ErrorMesgKey);
             _network.Reachable = false;
             Assert.Equal("P10RegistrationResponseNoNetwork", Register(Guid.NewGuid().ToString()).ErrorMesgKey);
             Assert.IsType<EmptyCredential>(_creds.Stored);
@@ -70,6 +72,7 @@ namespace DorneLio.Tests.Core
         [InlineData(415, "", "P10RegistrationResponseGarbled")]
         [InlineData(200, "", "P10RegistrationResponseGarbled")]
         [InlineData(200, "{\"Status\":false,\"Message\":\"bad\"}", "P10RegistrationResponseGarbled")]
+        [InlineData(200, "<html>not json</html>", "P10RegistrationResponseGarbled")]
         public void PortalAnswersGiveTheirKeys(int status, string body, string key)
         {
             int port = FreePort.Next();

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
@@ -46,26 +47,33 @@ namespace DorneLio.Core.Interactor
             httpMessage.Content = new StringContent(requestBody, Encoding.UTF8, ContentType);
             httpMessage.RequestUri = new Uri(RegistrationUrl);
             
-            using (var client = new HttpClient())
+            try
             {
-                using (HttpResponseMessage serverResponse = await client.SendAsync(httpMessage))
+                using (var client = new HttpClient())
                 {
-                    switch (serverResponse.StatusCode)
+                    using (HttpResponseMessage serverResponse = await client.SendAsync(httpMessage))
                     {
-                        case HttpStatusCode.OK:
-                            regOutcome = await HandleResponseFromServer(serverResponse.Content);
-                            break;
-                        case HttpStatusCode.BadGateway:
-                            regOutcome = new ResponseEventArgs(false, ServerDownErrorKey);
-                            break;
-                        case HttpStatusCode.UnsupportedMediaType:
-                            regOutcome = new ResponseEventArgs(false, WrongResponseErrorKey);
-                            break;
-                        default:
-                            regOutcome = new ResponseEventArgs(false, ServerDownErrorKey);
-                            break;
+                        switch (serverResponse.StatusCode)
+                        {
+                            case HttpStatusCode.OK:
+                                regOutcome = await HandleResponseFromServer(serverResponse.Content);
+                                break;
+                            case HttpStatusCode.BadGateway:
+                                regOutcome = new ResponseEventArgs(false, ServerDownErrorKey);
+                                break;
+                            case HttpStatusCode.UnsupportedMediaType:
+                                regOutcome = new ResponseEventArgs(false, WrongResponseErrorKey);
+                                break;
+                            default:
+                                regOutcome = new ResponseEventArgs(false, ServerDownErrorKey);
+                                break;
+                        }
                     }
                 }
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
+            {
+                regOutcome = new ResponseEventArgs(false, ServerDownErrorKey);
             }
             RegistrationCompletion?.Invoke(this, regOutcome);
         }
@@ -78,7 +86,14 @@ namespace DorneLio.Core.Interactor
             var serialiser = new DataContractJsonSerializer (typeof(Zalleren10RegCredentialResponse));
             var stringStream = new MemoryStream(Encoding.UTF8.GetBytes (response)) { Position = 0 };
             
-            regResponse = serialiser.ReadObject(stringStream) as Zalleren10RegCredentialResponse;
+            try
+            {
+                regResponse = serialiser.ReadObject(stringStream) as Zalleren10RegCredentialResponse;
+            }
+            catch (SerializationException)
+            {
+                regResponse = null;
+            }
             /// MUST close the associated stream to prevent a memory leak
             stringStream.Close();
             if (regResponse == null)

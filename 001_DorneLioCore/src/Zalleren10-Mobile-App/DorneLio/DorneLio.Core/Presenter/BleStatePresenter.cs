@@ -183,12 +183,12 @@ namespace DorneLio.Core.Presenter
 				return;
 			}
 
+			CurrentState = BleStates.Connecting;
 			if (!_readerController.ConnectToTargetReader(_userCredential))
 			{
 				ConnectionFailed();
 				return;
 			}
-			CurrentState = BleStates.Connecting;
 
 			_logger.Debug($"Exit state is {CurrentState}...");
 		}
@@ -257,6 +257,7 @@ namespace DorneLio.Core.Presenter
 			if (_uiDelegate == null)
 			{
 				_logger.Debug("No UI delegate, moving to next step.");
+				CurrentState = BleStates.UpdatingUi;
 				UserNotified();
 				return;
 			}
@@ -401,11 +402,11 @@ namespace DorneLio.Core.Presenter
 
 			Task recoveryTask = new Task(() =>
 			{
-				DeviceReset();
+				_readerController.ResetBle();
 				if (!StartScanning())
 				{
 					_logger.Error("Failed to restart scanning.");
-					DeviceReset();
+					_readerController.ResetBle();
 				}
 			});
 
