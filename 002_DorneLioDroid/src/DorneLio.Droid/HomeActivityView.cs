@@ -180,6 +180,7 @@ namespace DorneLio.Droid
                 _bleEventReceiver.UpdateSignalled -= BleEventReceiver_UpdateSignalled;
                 _receiverIsRegistered = false;
             }
+            StopBle();
 
             base.OnDestroy();
         }
@@ -317,9 +318,10 @@ namespace DorneLio.Droid
             };
             _scanRestartTimer.Elapsed += (sender, e) =>
             {
-                if (_blePresenter != null && _blePresenter.CanStartScanning)
+                var presenter = _blePresenter;
+                if (presenter != null && presenter.CanStartScanning)
                 {
-                    _blePresenter.StartScanning();
+                    presenter.StartScanning();
                 }
             };
             _scanRestartTimer.Start();

@@ -54,6 +54,12 @@ namespace DorneLio.Tests.App
         }
 
         [Fact]
+        public void ServiceRestartedByTheSystemWithNoIntentKeepsRunning()
+        {
+            Assert.Equal(StartCommandResult.Sticky, new BleServiceInteractor().OnStartCommand(null, 0, 1));
+        }
+
+        [Fact]
         public void TheStrongestReaderHeardIsTheTarget()
         {
             var data = Path.Combine(Path.GetTempPath(), "dornelio-" + Guid.NewGuid().ToString("N"));

@@ -96,6 +96,11 @@ namespace DorneLio.Tests.App
                 Assert.Contains("serviceName TextView \"Access granted", Phone.Screen(background, 2));
                 Assert.DoesNotContain("notification:", Phone.Screen(background, 3));
                 Assert.Contains("BleInBackground = Stopped", phone.Run("backup"));
+
+                // Started first with no credential, then with one: the second start sets up the doors.
+                var late = phone.Run("service DorneLio_Droid.action.START_SERVICE", "service DorneLio_Droid.action.START_SERVICE Zalleren10Credential=" + phone.Credential,
+                    "wait 300", $"reader -60 0 {phone.Credential}", "wait 9000");
+                Assert.Contains("BleAccessResultNotified Debug Access was Permitted", late);
             }
         }
     }

@@ -120,7 +120,7 @@ namespace DorneLio.Droid
 
                 box.FocusChange += (object sender, View.FocusChangeEventArgs e) =>
                 {
-                    if (IsHexKeypadVisible())
+                    if (!e.HasFocus)
                     {
                         HideHexKeypad();
                     }

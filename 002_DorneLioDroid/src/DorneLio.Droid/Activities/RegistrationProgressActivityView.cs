@@ -20,6 +20,7 @@ namespace DorneLio.Droid
 
         private const int RegistrationCompleteRequestCode = 19;
         private string _credential;
+        private bool _registrationStarted;
         int defaultSpeed = 750;
 
         // Animating images...
@@ -116,7 +117,11 @@ namespace DorneLio.Droid
         {
             base.OnResume();
 
-            CarryOutRegistration();
+            if (!_registrationStarted)
+            {
+                _registrationStarted = true;
+                CarryOutRegistration();
+            }
         }
 
         private void CarryOutRegistration()

@@ -18,7 +18,7 @@ using System.Timers;
 namespace DorneLio.Droid.Interactor
 {
 	[Service(Label = "ZallerenBleService", Exported = true, Process = ":paxtonble_process", 
-		     Name = "uk.co.zalleren.bleservice", Permission = "signature")]
+		     Name = "uk.co.zalleren.bleservice", Permission = "uk.co.zalleren.DorneLio_Droid.permission.BLE_SERVICE")]
 	public class BleServiceInteractor : Service, IBleViewEvents, GattOwner
     {
     	/// <summary>
@@ -58,12 +58,15 @@ namespace DorneLio.Droid.Interactor
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-			_logger.Debug("Service start: " + intent.Action);
+			_logger.Debug("Service start: " + intent?.Action);
 			
-			switch (intent.Action) {
+			switch (intent?.Action) {
 			   	case StartServiceAction:
 				   	if (_isServiceStarted) {
 					   	_logger.Debug("Service already running.");
+					   	if (_blePresenter == null && ExtractUserCredential(intent)) {
+						   	SetupBleReaderInteraction();
+					   	}
 					   	ProcessStartExtras(intent);
 				   	} else {
 					   	RegisterForegroundService();
@@ -112,9 +115,10 @@ namespace DorneLio.Droid.Interactor
         		AutoReset = true
         	};
         	_scanRestartTimer.Elapsed += (object sender, ElapsedEventArgs e) => {
-	            if (_blePresenter != null) {
-		            if (_blePresenter.CanStartScanning) {
-			            _blePresenter.StartScanning();
+	            var presenter = _blePresenter;
+	            if (presenter != null) {
+		            if (presenter.CanStartScanning) {
+			            presenter.StartScanning();
 		            }
 	        	}
 	        };
@@ -173,7 +177,7 @@ namespace DorneLio.Droid.Interactor
         public void BluetoothAvailabilityUpdated(bool isAvailable)
         {
             _blePresenter?.BluetoothAvailabilityUpdated(isAvailable);
-            if (_blePresenter != null)  {
+            if (_blePresenter != null && isAvailable)  {
                 bool result = _blePresenter.StartScanning();
                 if (!result) {
                     _logger.Error("Failed to start scanning for readers.");

@@ -81,6 +81,7 @@ namespace DorneLio.Droid
             else
             {
                 vh.ServiceItemButton.Visibility = ViewStates.Invisible;
+                vh.ServiceItemText.Visibility = ViewStates.Visible;
             }
 
 

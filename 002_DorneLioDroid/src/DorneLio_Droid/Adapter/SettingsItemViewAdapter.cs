@@ -138,15 +138,11 @@ namespace DorneLio.Droid
             var itemText = GetLanguageTextForKey(itemTextKey);
 
             //Make the About\Software licence row clickable
+            itemHolder.SettingsItemDescription.Click -= LicenceRow_Click;
             if (sectionIdx == 2)
             {
                 itemHolder.SettingsItemDescription.Clickable = true;
-                itemHolder.SettingsItemDescription.Click += (sender, e) =>
-                {
-                    var uri = Android.Net.Uri.Parse("https://info.example/4970");
-                    var intent = new Intent(Intent.ActionView, uri);
-                    _context.StartActivity(intent);
-                };
+                itemHolder.SettingsItemDescription.Click += LicenceRow_Click;
             }
 
             if (itemText.Contains("https://")) //show the policy text with clickable web links
@@ -264,6 +260,13 @@ namespace DorneLio.Droid
             _parent.Context.StartActivity(intent);
         }
 
+        private void LicenceRow_Click(object sender, EventArgs e)
+        {
+            var uri = Android.Net.Uri.Parse("https://info.example/4970");
+            var intent = new Intent(Intent.ActionView, uri);
+            _context.StartActivity(intent);
+        }
+
         private void ServiceSwitch_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
         {
             var sw = sender as Switch;
@@ -290,6 +293,7 @@ namespace DorneLio.Droid
         {
             var itemCount = _settings.GetRowCountForSection(sectionIdx);
 
+            itemHolder.ActionButton.Click -= TransferItemButton_Click;
             if (itemHolder.DeleteEventSubscribed)
             {
                 itemHolder.ActionButton.Click -= DeleteItemButton_Click;
@@ -321,15 +325,16 @@ namespace DorneLio.Droid
 
             if (itemHolder.IsSwitchVisible)
             {
+                ConfigureSwitchForRow(sectionIdx, position, itemHolder.ServiceSwitch);
                 if (!itemHolder.SwitchEventSubscribed)
                 {
                     itemHolder.ServiceSwitch.CheckedChange += ServiceSwitch_CheckedChange;
                     itemHolder.SwitchEventSubscribed = true;
                 }
-                ConfigureSwitchForRow(sectionIdx, position, itemHolder.ServiceSwitch);
             }
             else if (sectionIdx != 1)
             {
+                itemHolder.ActionButton.Click -= TransferItemButton_Click;
                 if (itemHolder.AddEventSubscribed)
                 {
                     itemHolder.ActionButton.Click -= AddButton_Click;
@@ -344,6 +349,9 @@ namespace DorneLio.Droid
             }
             else //Smart Credential transfer section
             {
+                itemHolder.ActionButton.Click -= AddButton_Click;
+                itemHolder.ActionButton.Click -= DeleteItemButton_Click;
+                itemHolder.AddEventSubscribed = itemHolder.DeleteEventSubscribed = false;
                 itemHolder.ActionButton.Click -= TransferItemButton_Click;
                 itemHolder.ActionButton.Click += TransferItemButton_Click;
             }
@@ -351,7 +359,7 @@ namespace DorneLio.Droid
             switch (sectionIdx)
             {
                 case 0: //Credentials
-                    itemHolder.ActionButton.SetImageResource(ViewUtilitiesInteractor.UsesLightTheme() ? Resource.Drawable.baseline_delete_outline_white_48 : Resource.Drawable.baseline_delete_outline_black_48);
+                    itemHolder.ActionButton.SetImageResource(ViewUtilitiesInteractor.UsesLightTheme() ? Resource.Drawable.baseline_delete_outline_black_48 : Resource.Drawable.baseline_delete_outline_white_48);
                     itemHolder.ActionButton.Visibility = itemHolder.IsSwitchVisible ? ViewStates.Gone : ViewStates.Visible;
                     itemHolder.CredentialIcon.Visibility = itemHolder.IsSwitchVisible ? ViewStates.Gone : ViewStates.Visible;
                     break;

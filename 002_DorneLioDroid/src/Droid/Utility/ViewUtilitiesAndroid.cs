@@ -36,7 +36,7 @@ namespace DorneLio.Droid.Interactor
             SpannableString actionBarTitle = new SpannableString(title);
             actionBarTitle.SetSpan(new ForegroundColorSpan(GetCurrentTextColour()), 0, title.Length,
                 SpanTypes.ExclusiveExclusive);
-		    context.ActionBar.TitleFormatted = actionBarTitle;
+		    if (context.ActionBar != null) context.ActionBar.TitleFormatted = actionBarTitle;
 		}
 
 		public static Color GetColourFromDescription(string colourDesc)

@@ -118,7 +118,7 @@ namespace DorneLio.Droid.Interactor
                         else
                         {
                             _logger.Debug("New connection state - Device disconnected.");
-                            ReaderDelegate.PeripheralConnectionEnded();
+                            ReaderDelegate?.PeripheralConnectionEnded();
                         }
                     },
                     (status, gatt) => {
@@ -142,9 +142,12 @@ namespace DorneLio.Droid.Interactor
                         if (!readReqResult)
                         {
                             gatt.Close();
+                            ReaderDelegate?.PeripheralConnectionEnded();
                         }
                     },
                     (status, gatt, chr) => {
+
+                        if (_targetPeripheralIdx < 0) return;
 
                         var peripheral = _peripheralsFound[_targetPeripheralIdx];
 
@@ -312,7 +315,7 @@ namespace DorneLio.Droid.Interactor
                 _cancellationTokenSource = new CancellationTokenSource();
                 Task.Delay(delay, _cancellationTokenSource.Token).ContinueWith((t) =>
                 {
-                    if (t.IsCanceled)
+                    if (t.IsCanceled || _cancellationTokenSource.IsCancellationRequested)
                     {
                         _cancellationTokenSource?.Dispose();
                         _cancellationTokenSource = null;
