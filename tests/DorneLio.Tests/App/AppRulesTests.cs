@@ -63,7 +63,7 @@ namespace DorneLio.Tests.App
         public void TheStrongestReaderHeardIsTheTarget()
         {
             var data = Path.Combine(Path.GetTempPath(), "dornelio-" + Guid.NewGuid().ToString("N"));
-            Device.Start(typeof(ReaderInteractor).Assembly, Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../002_DorneLioDroid/src/DorneLio.Droid")), data);
+            Device.Start(typeof(ReaderInteractor).Assembly, Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../src/DorneLio.Droid")), data);
             // Heard in this order; only the strongest asks for verification, so the result tells which was chosen.
             BluetoothAdapter.DefaultAdapter.PutReaderInRange(new DoorReader { Rssi = -85, Mode = 0 });
             BluetoothAdapter.DefaultAdapter.PutReaderInRange(new DoorReader { Rssi = -50, Mode = 1 });
