@@ -397,7 +397,7 @@ namespace DorneLio.Droid
                     {
                         continue;
                     }
-                    var state = command.SeviceState;
+                    var state = command.ServiceState;
                     if (state == Zalleren10ServiceState.AuthenticationRequired)
                     {
                         BiometricVerificationNeeded();
@@ -521,7 +521,7 @@ namespace DorneLio.Droid
                 var command = new Zalleren10PendingRequest
                 {
                     EnqueueTime = DateTimeOffset.Now,
-                    SeviceState = Zalleren10ServiceState.AuthenticationRequired
+                    ServiceState = Zalleren10ServiceState.AuthenticationRequired
                 };
                 _stateQueue.Enqueue(command);
 

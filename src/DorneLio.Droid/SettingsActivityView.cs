@@ -23,7 +23,7 @@ namespace DorneLio.Droid
             var settingsPresenter = factory.CreateSettingsPresenter(this);
 
             _settingsRecycler = FindViewById<RecyclerView>(Resource.Id.SettingsRecyclableList);
-            ViewUtilitiesInteractor.SetActionBarColour(this, Resources.GetText(Resource.String.ManualStatusBarCOlour));
+            ViewUtilitiesInteractor.SetActionBarColour(this, Resources.GetText(Resource.String.ManualStatusBarColour));
             ViewUtilitiesInteractor.ColourStatusBar(Window);
 
             var recyclerLayout = new LinearLayoutManager(this);

@@ -4,7 +4,7 @@ namespace DorneLio.Core.Entity
 {
 	public struct Zalleren10PendingRequest
 	{
-		public Zalleren10ServiceState SeviceState { get; set; }
+		public Zalleren10ServiceState ServiceState { get; set; }
 		public DateTimeOffset EnqueueTime { get; set; }
 	}
 }

@@ -6,9 +6,9 @@ namespace DorneLio.Core.EvtArgs
     {
         public string KeypadButton { get; private set; }
         
-        public HexKeypadEventArgs(string kPButton)
+        public HexKeypadEventArgs(string keypadButton)
         {
-            KeypadButton = kPButton;
+            KeypadButton = keypadButton;
         }
     }
 }

@@ -30,9 +30,9 @@ namespace DorneLio.Droid
             scrollerLayout.SetBackgroundColor(ViewUtilitiesInteractor.GetShadingColour());
 
             // text...
-            var welcomeTextView = FindViewById<TextView>(Resource.Id.regCompleteFirstPanel);
-            welcomeTextView.Text = GetText(Resource.String.regCompleteMsg);
-            ViewUtilitiesInteractor.NormaliseTextColouring(welcomeTextView);
+            var firstPanelTextView = FindViewById<TextView>(Resource.Id.regCompleteFirstPanel);
+            firstPanelTextView.Text = GetText(Resource.String.regCompleteMsg);
+            ViewUtilitiesInteractor.NormaliseTextColouring(firstPanelTextView);
 
             var secondTextView = FindViewById<TextView>(Resource.Id.regCompleteSecondPanel);
             ViewUtilitiesInteractor.NormaliseTextColouring(secondTextView);
@@ -56,10 +56,10 @@ namespace DorneLio.Droid
 
             };
 
-            LoadAttibutedText(secondTextView);
+            LoadAttributedText(secondTextView);
         }
 
-        private void LoadAttibutedText(TextView textView)
+        private void LoadAttributedText(TextView textView)
         {
             string intro = GetText(Resource.String.regCompleteSecondPanelIntro) + "\n\n";
             string info = GetText(Resource.String.regCompleteSecondPanelGuidance);

@@ -222,9 +222,9 @@ namespace DorneLio.Droid
             dlgBuilder.SetTitle(currentActivity.Resources.GetString(Resource.String.settings_delete_title));
             dlgBuilder.SetMessage(currentActivity.Resources.GetString(Resource.String.settings_delete_body));
             dlgBuilder.SetPositiveButton(currentActivity.Resources.GetString(Resource.String.settings_delete_btn_id),
-                (something, ev) => { DeleteCredential(sender); });
+                (dialog, ev) => { DeleteCredential(sender); });
             dlgBuilder.SetNegativeButton(currentActivity.Resources.GetString(Resource.String.settings_delete_cancel_id),
-                (something, ev) => { });
+                (dialog, ev) => { });
 
             dlgBuilder.SetCancelable(true);
             var dlg = dlgBuilder.Create();
@@ -246,10 +246,10 @@ namespace DorneLio.Droid
         {
             var prefsInteractor = new PreferencesInteractor();
             var smartCredentials = prefsInteractor.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
-            var deviceName = prefsInteractor.RetrievePreference(SettingsKeys.LocalDeviceId.ToString());
+            var deviceId = prefsInteractor.RetrievePreference(SettingsKeys.LocalDeviceId.ToString());
 
             var url = TransferCredentialBaseUrl.Replace("{credential}", smartCredentials);
-            url = url.Replace("{device}", deviceName);
+            url = url.Replace("{device}", deviceId);
 
             //Start the URL-handler intent
             var intent = new Intent(Intent.ActionView);

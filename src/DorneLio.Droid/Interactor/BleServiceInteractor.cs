@@ -200,9 +200,9 @@ namespace DorneLio.Droid.Interactor
             _isServiceStarted = true;
         }
 
-        private bool ExtractUserCredential(Intent param)
+        private bool ExtractUserCredential(Intent startIntent)
         {
-            Bundle extras = param.Extras;
+            Bundle extras = startIntent.Extras;
             
             if (extras.ContainsKey(SettingsKeys.Zalleren10Credential.ToString())) {
                 _logger.Debug("Found setting key.");

@@ -54,13 +54,13 @@ namespace DorneLio.Droid.Interactor
                 return new EmptyCredential();
             }
 
-            var deviceIdStr = tmp.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
+            var credentialStr = tmp.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
             Guid smartCred;
             bool parsedCred;
 
-            if (deviceIdStr.Length > 0)
+            if (credentialStr.Length > 0)
             {
-                parsedCred = Guid.TryParse(deviceIdStr, out smartCred);
+                parsedCred = Guid.TryParse(credentialStr, out smartCred);
                 if (!parsedCred)
                 {
                     _logger.Error("Invalid Zalleren10 Credential.");
@@ -72,7 +72,7 @@ namespace DorneLio.Droid.Interactor
 
             var p10Cred = new Zalleren10Credential
             {
-                CredType = deviceIdStr.Length > 0 ? CredentialType.Zalleren10Smart : CredentialType.Unassigned,
+                CredType = credentialStr.Length > 0 ? CredentialType.Zalleren10Smart : CredentialType.Unassigned,
                 DeviceId = phoneAssignedDeviceId,
                 SmartCredential = smartCred
             };

@@ -23,9 +23,9 @@ namespace DorneLio.Droid.Interactor
             return data.ToString().Split("?")[1];
         }
         //Takes the guid as a string and splits it into an array
-        public static string[] GuidToArray(string Str)
+        public static string[] GuidToArray(string guid)
         {
-            return Str.Split("-");
+            return guid.Split("-");
         }
     }
 

@@ -28,7 +28,7 @@ namespace DorneLio.Droid.Interactor
         private Context _ctx;
         private BluetoothAdapter _bleCentralController;
         private bool _discoveryNotified;
-        private Guid _userCedential;
+        private Guid _userCredential;
         private IReaderStateCallback _readerDelegate;
         private int _accessStatusIdx;
         private int _rAndAIdx;
@@ -342,7 +342,7 @@ namespace DorneLio.Droid.Interactor
 
         public bool ConnectToTargetReader(Guid userCredential)
         {
-            _userCedential = userCredential;
+            _userCredential = userCredential;
 
             if (ReaderDelegate == null)
             {
@@ -446,8 +446,8 @@ namespace DorneLio.Droid.Interactor
             var readerRand = rChr.GetValue();
 
             var tokenChr = service.GetCharacteristic(_requestedCharacteristicIds[_accessTokenIdx]);
-            var token = new BleTokenInteractor();
-            var tokenBytes = token.BuildReaderToken(0, _userCedential, readerRand);
+            var tokenInteractor = new BleTokenInteractor();
+            var tokenBytes = tokenInteractor.BuildReaderToken(0, _userCredential, readerRand);
             tokenChr.SetValue(tokenBytes);
             tokenChr.WriteType = GattWriteType.NoResponse;
             var writeTokenResult = gatt.WriteCharacteristic(tokenChr);

@@ -103,28 +103,28 @@ namespace DorneLio.Droid.Interactor
                     return;
                 }
 
-            var blyAdapter = BluetoothAdapter.DefaultAdapter;
-            if (blyAdapter == null)
+            var bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
+            if (bluetoothAdapter == null)
             {
                 _logger.Error("No Bluetooth adaptor found.");
                 return;
             }
 
-            var enabled = blyAdapter.Enable();
+            var enabled = bluetoothAdapter.Enable();
             if (!enabled)
                 _logger.Error("Failed to enable Bluetooth.");
         }
 
         public bool IsBluetoothEnabled()
         {
-            var blyAdapter = BluetoothAdapter.DefaultAdapter;
-            if (blyAdapter == null)
+            var bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
+            if (bluetoothAdapter == null)
             {
                 _logger.Error("No Bluetooth adaptor found.");
                 return false;
             }
 
-            return blyAdapter.IsEnabled && VerifyBlePermissions();
+            return bluetoothAdapter.IsEnabled && VerifyBlePermissions();
         }
 
         public bool CheckScreenLock()

@@ -21,10 +21,10 @@ namespace DorneLio.Droid.Interactor
         private readonly string[] _sectionHeaders;
         private readonly Dictionary<ServiceType, string> _credentialSettingsDesc;
         private readonly IPreferencesInteractor _preferences;
-        private readonly ICredentialInteractor _credential;
+        private readonly ICredentialInteractor _credentialInteractor;
         private readonly Logger _logger;
 
-        public SettingsInteractor(IPreferencesInteractor preferences, ICredentialInteractor credential)
+        public SettingsInteractor(IPreferencesInteractor preferences, ICredentialInteractor credentialInteractor)
         {
             _sectionHeaders = new[]
             {
@@ -43,7 +43,7 @@ namespace DorneLio.Droid.Interactor
 
             _logger = LogManager.GetCurrentClassLogger();
             _preferences = preferences;
-            _credential = credential;
+            _credentialInteractor = credentialInteractor;
         }
 
 
@@ -61,7 +61,7 @@ namespace DorneLio.Droid.Interactor
             switch (sectionIdx)
             {
                 case AppSectionIdx:
-                    if (HasLocalP10Credential().CredType == CredentialType.Zalleren10Smart)
+                    if (RetrieveLocalP10Credential().CredType == CredentialType.Zalleren10Smart)
                         return 3;
                     return 1;
 
@@ -69,7 +69,7 @@ namespace DorneLio.Droid.Interactor
                     return 1;
 
                 case CredentialsSectionIdx:
-                    if (HasLocalP10Credential().CredType != CredentialType.Zalleren10Smart)
+                    if (RetrieveLocalP10Credential().CredType != CredentialType.Zalleren10Smart)
                         return 0;
                     return 1;
 
@@ -88,7 +88,7 @@ namespace DorneLio.Droid.Interactor
             {
                 case CredentialsSectionIdx:
                     //Must only be 1 row, use var for the credential type
-                    var localCred = HasLocalP10Credential();
+                    var localCred = RetrieveLocalP10Credential();
                     if (localCred.CredType != CredentialType.Zalleren10Smart)
                         return "";
 
@@ -98,8 +98,8 @@ namespace DorneLio.Droid.Interactor
                     switch (rowIdx)
                     {
                         case 1:
-                            var credType = HasLocalP10Credential();
-                            if (credType.CredType == CredentialType.Zalleren10Smart)
+                            var credential = RetrieveLocalP10Credential();
+                            if (credential.CredType == CredentialType.Zalleren10Smart)
                                 return _credentialSettingsDesc[ServiceType.AndroidBackground];
 
                             return AppearanceContentKey;
@@ -165,13 +165,13 @@ namespace DorneLio.Droid.Interactor
             return false;
         }
 
-        private ICredential HasLocalP10Credential()
+        private ICredential RetrieveLocalP10Credential()
         {
             var prefDevice = _preferences.RetrievePreference(SettingsKeys.LocalDeviceId.ToString());
             if (prefDevice.Length == 0)
                 return new EmptyCredential();
 
-            return _credential.RetrieveLocalCredential(CredentialType.Zalleren10Smart, prefDevice);
+            return _credentialInteractor.RetrieveLocalCredential(CredentialType.Zalleren10Smart, prefDevice);
         }
     }
 }

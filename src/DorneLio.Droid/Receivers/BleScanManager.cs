@@ -39,12 +39,12 @@ namespace DorneLio.Droid
 
         public static void CheckPreferences()
         {
-            var techReaderId = prefInteractor.RetrievePreference("last_time_used");
-            if (techReaderId.Equals(""))
+            var lastScanText = prefInteractor.RetrievePreference("last_time_used");
+            if (lastScanText.Equals(""))
                 return;
             else
             {
-                var prefDate = DateTimeOffset.Parse(techReaderId);
+                var prefDate = DateTimeOffset.Parse(lastScanText);
                 //the time should be after the measured date time to be valid
                 if (prefDate > _lastScan)
                     _lastScan = prefDate;

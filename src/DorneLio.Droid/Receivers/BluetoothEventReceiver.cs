@@ -136,8 +136,8 @@ namespace DorneLio.Droid
         {
             var dFactory = new DependencyFactory();
             var prefInteractor = new PreferencesInteractor();
-            var prevRunState = prefInteractor.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
-            if (prevRunState.Length == 0) 
+            var storedCredential = prefInteractor.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
+            if (storedCredential.Length == 0) 
                 return;
 
             var serviceItemsPresenter = dFactory.CreateServiceItemsPresenter(ctx);
@@ -146,7 +146,7 @@ namespace DorneLio.Droid
 
             var keyValueParameters = new Dictionary<string, string>
                 {
-                    {SettingsKeys.Zalleren10Credential.ToString(), prevRunState}
+                    {SettingsKeys.Zalleren10Credential.ToString(), storedCredential}
                 };
             var startedOk = serviceItemsPresenter.StartBleBackgroundService(keyValueParameters);
             if (!startedOk)

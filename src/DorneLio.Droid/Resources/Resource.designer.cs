@@ -109,7 +109,7 @@ namespace DorneLio.Droid
 
         public partial class String
         {
-            public const int ManualStatusBarCOlour = 0x7f060000;
+            public const int ManualStatusBarColour = 0x7f060000;
             public const int P10ErrorInvalidCredential = 0x7f060001;
             public const int P10RegistrationResponseDuplicate = 0x7f060002;
             public const int P10RegistrationResponseGarbled = 0x7f060003;
