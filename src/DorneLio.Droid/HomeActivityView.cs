@@ -98,7 +98,7 @@ namespace DorneLio.Droid
                             {
                                 settingsBundle.PutString(kvp.Key, kvp.Value);
                             }
-                            startForegroundServiceIntent.SetAction("DorneLio_Droid.action.START_SERVICE");
+                            startForegroundServiceIntent.SetAction(BleServiceInteractor.StartServiceAction);
                             startForegroundServiceIntent.PutExtras(settingsBundle);
                             var name = StartForegroundService(startForegroundServiceIntent);
                             if (name != null)
@@ -267,7 +267,7 @@ namespace DorneLio.Droid
                     }
                     break;
 
-                case 31: // Lock screen verification
+                case ServiceItemsInteractor.AuthenticationRequestId: // Lock screen verification
                     {
                         if (_serviceItemAdaptor.IsBleServiceInBackground())
                         {
@@ -296,7 +296,7 @@ namespace DorneLio.Droid
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
-            if (requestCode == 29)
+            if (requestCode == ServiceItemsInteractor.PermissionsRequestId)
             {
                 RunOnUiThread(() =>
                 {

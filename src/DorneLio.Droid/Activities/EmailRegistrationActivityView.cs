@@ -73,7 +73,7 @@ namespace DorneLio.Droid
             }
 
             // all boxes...
-            var backToNormalColour = ViewUtilitiesInteractor.GetColourFromDescription("#7a7a7a");
+            var backToNormalColour = ViewUtilitiesInteractor.GetColourFromDescription(ViewUtilitiesInteractor.LowKeyColour);
             foreach (var hexBox in _hexFields)
             {
                 ViewUtilitiesInteractor.NormaliseTextColouringWithBackground(hexBox, this);
@@ -220,7 +220,7 @@ namespace DorneLio.Droid
             _credential = validate.Credential;
 
             // .. if valid and the appopriate length of string, it has been manually pasted, so auto-population needs to be triggered..
-            if (validate.IsValid && editedText.Length == 36)
+            if (validate.IsValid && editedText.Length == EmailCredPresenter.FullCredStringLength)
             {
                 PopulateFieldsFromPastedText(editedText);
             }

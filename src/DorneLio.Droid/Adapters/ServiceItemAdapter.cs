@@ -91,10 +91,10 @@ namespace DorneLio.Droid
                 {
                     var p10 = (Zalleren10ServiceItem) item;
                     var presentationData = _presenter.GetPresentationForP10ServiceState(p10.ServiceState);
-                    var imgResourceId = _context.Resources.GetIdentifier(presentationData[2], "drawable",
+                    var imgResourceId = _context.Resources.GetIdentifier(presentationData[ServiceItemsPresenter.AndroidIconIdx], "drawable",
                         _context.PackageName);
                     vh.ServiceItemImage.SetImageResource(imgResourceId);
-                    var descr = presentationData[3];
+                    var descr = presentationData[ServiceItemsPresenter.InkColourLightScheme];
                     var clr = ViewUtilitiesInteractor.GetColourFromDescription(descr);
                     vh.ServiceItemImage.SetBackgroundColor(clr);
                     vh.OuterLayout.SetBackgroundColor(clr);
@@ -171,7 +171,7 @@ namespace DorneLio.Droid
         {
             var intentKVPs = new Dictionary<string, string>
             {
-                {"DorneLio_Droid.action.VERIFICATION_RESULT", accessPermitted.ToString()}
+                {BleServiceInteractor.SignalServiceVerificationResultAction, accessPermitted.ToString()}
             };
             var wasStarted = _presenter.StartBleBackgroundService(intentKVPs);
             if (wasStarted == false)

@@ -276,10 +276,10 @@ namespace DorneLio.Droid
             
             switch (swKey)
             {
-                case "appearance_section_content":
+                case SettingsInteractor.AppearanceContentKey:
                     ConfigureThemeColours(e.IsChecked);
                     break;
-                case "SettingsBleBackground":
+                case SettingsInteractor.BleBackgroundContentKey:
                     ConfigureBackgroundService(e.IsChecked);
                     break;
             }
@@ -332,7 +332,7 @@ namespace DorneLio.Droid
                     itemHolder.SwitchEventSubscribed = true;
                 }
             }
-            else if (sectionIdx != 1)
+            else if (sectionIdx != SettingsInteractor.AppSectionIdx)
             {
                 itemHolder.ActionButton.Click -= TransferItemButton_Click;
                 if (itemHolder.AddEventSubscribed)
@@ -358,12 +358,12 @@ namespace DorneLio.Droid
 
             switch (sectionIdx)
             {
-                case 0: //Credentials
+                case SettingsInteractor.CredentialsSectionIdx: //Credentials
                     itemHolder.ActionButton.SetImageResource(ViewUtilitiesInteractor.UsesLightTheme() ? Resource.Drawable.baseline_delete_outline_black_48 : Resource.Drawable.baseline_delete_outline_white_48);
                     itemHolder.ActionButton.Visibility = itemHolder.IsSwitchVisible ? ViewStates.Gone : ViewStates.Visible;
                     itemHolder.CredentialIcon.Visibility = itemHolder.IsSwitchVisible ? ViewStates.Gone : ViewStates.Visible;
                     break;
-                case 1://Bluetooth
+                case SettingsInteractor.AppSectionIdx: //Bluetooth
                     itemHolder.CredentialIcon.Visibility = ViewStates.Gone;
                     itemHolder.ActionButton.SetImageResource(Resource.Drawable.baseline_mobile_friendly_48);
                     itemHolder.ActionButton.Visibility = itemHolder.IsAction ? ViewStates.Visible : ViewStates.Gone;
@@ -503,7 +503,7 @@ namespace DorneLio.Droid
             var sectionIdx = GetSectionIdxForPosition(itemHolder.ButtonIdx);
 
             var factory = new DependencyFactory();
-            if (sectionIdx == 0) //Credentials
+            if (sectionIdx == SettingsInteractor.CredentialsSectionIdx) //Credentials
             {
                 //Find the credential to delete
                 var rowIdx = GetRowIdxWithinSection(sectionIdx, itemHolder.ButtonIdx);

@@ -258,11 +258,11 @@ namespace DorneLio.Droid.Interactor
 
             if (!_requestedCharacteristicIds.Any())
             {
-                _requestedCharacteristicIds.Add(UUID.FromString("2aa2f6ae-5850-4204-bf99-2593c86e5dd4"));
+                _requestedCharacteristicIds.Add(UUID.FromString(BleConstants.ZallerenReaderAccessStatusCharacteristic));
                 _accessStatusIdx = 0;
-                _requestedCharacteristicIds.Add(UUID.FromString("2aa2f6ae-5851-4204-bf99-2593c86e5dd4"));
+                _requestedCharacteristicIds.Add(UUID.FromString(BleConstants.ZallerenReaderRAndACharacteristic));
                 _rAndAIdx = 1;
-                _requestedCharacteristicIds.Add(UUID.FromString("2aa2f6ae-5852-4204-bf99-2593c86e5dd4"));
+                _requestedCharacteristicIds.Add(UUID.FromString(BleConstants.ZallerenReaderTokenCharacteristic));
                 _accessTokenIdx = 2;
             }
 

@@ -185,7 +185,7 @@ namespace DorneLio.Droid.Interactor
         public bool StopBleBackgroundService()
         {
             var service = new Intent(_ctx, typeof(BleServiceInteractor));
-            service.SetAction("DorneLio_Droid.action.STOP_SERVICE");
+            service.SetAction(BleServiceInteractor.StopServiceAction);
             _ctx.StartService(service);
             _prefs.AddPreference(SettingsKeys.BleInBackground.ToString(),
                 BackgroundServiceRunningStates.Stopped.ToString());

@@ -34,7 +34,7 @@ namespace DorneLio.Droid
                     ActionBluetoothStateUpdate(context, intent);
                     break;
                 }
-                case "uk.co.zalleren.DorneLio_Droid.UPDATE_STATE":
+                case BleServiceInteractor.ServiceStateAction:
                 {
                     ActionBleBackgroundServiceState(intent);
                     break;
@@ -74,10 +74,10 @@ namespace DorneLio.Droid
 
         private void ActionBleBackgroundServiceState(Intent intent)
         {
-            if (!intent.HasExtra("ServiceState"))
+            if (!intent.HasExtra(BleServiceInteractor.ServiceStateExtra))
                 return;
 
-            var newState = intent.GetStringExtra("ServiceState");
+            var newState = intent.GetStringExtra(BleServiceInteractor.ServiceStateExtra);
             var stateAdvised = Enum.TryParse(newState, out BackgroundServiceRunningStates newBgState);
             if (!stateAdvised)
                 return;
@@ -159,7 +159,7 @@ namespace DorneLio.Droid
             var serviceItemsPresenter = dFactory.CreateServiceItemsPresenter(ctx);
             var filter = new IntentFilter();
             filter.AddAction(BluetoothAdapter.ActionStateChanged);
-            filter.AddAction("uk.co.zalleren.DorneLio_Droid.UPDATE_STATE");
+            filter.AddAction(BleServiceInteractor.ServiceStateAction);
             
             ctx.RegisterReceiver(receiver, filter);
         }
