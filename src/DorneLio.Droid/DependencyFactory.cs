@@ -45,8 +45,7 @@ namespace  DorneLio.Droid
             BleStatePresenter.UserCredential = bleCredential;
             var reader = new ReaderInteractor(ctx);
             BleStatePresenter.ChildReaderController = reader;
-            var presenter = BleStatePresenter.Instance();
-            return presenter;
+            return BleStatePresenter.Instance();
         }
     }
 }

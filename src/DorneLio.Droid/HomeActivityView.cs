@@ -118,8 +118,7 @@ namespace DorneLio.Droid
             };
             _serviceItemAdaptor.DidTapButton += (sender, e) =>
             {
-                var serviceState = e.ServiceState;
-                switch (serviceState)
+                switch (e.ServiceState)
                 {
                     case Zalleren10ServiceState.Ready:
                         if (_blePresenter != null && _blePresenter.CanStartScanning)
@@ -166,8 +165,7 @@ namespace DorneLio.Droid
 
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
-            const int menuResourceId = Resource.Menu.HomeMenu;
-            MenuInflater.Inflate(menuResourceId, menu);
+            MenuInflater.Inflate(Resource.Menu.HomeMenu, menu);
             ViewUtilitiesInteractor.ApplyMenuColour(this, menu);
             return base.OnCreateOptionsMenu(menu);
         }

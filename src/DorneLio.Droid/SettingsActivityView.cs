@@ -59,7 +59,7 @@ namespace DorneLio.Droid
         {
             var appName = this.Resources.GetString(Resource.String.app_name);
             var versionName = ApplicationContext.PackageManager.GetPackageInfo(ApplicationContext.PackageName, 0).VersionName;
-            var buildCode = (int)ApplicationContext.PackageManager.GetPackageInfo(ApplicationContext.PackageName, 0).VersionCode;
+            var buildCode = ApplicationContext.PackageManager.GetPackageInfo(ApplicationContext.PackageName, 0).VersionCode;
             return $"{appName}: {versionName} ({buildCode})";
         }
     }

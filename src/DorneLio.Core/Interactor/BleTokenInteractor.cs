@@ -31,14 +31,11 @@ namespace DorneLio.Core.Interactor
 		/// <param name="key">The Key to use for the HMAC calculation.</param>
 		public byte[] CalculateSha256Hmac(byte [] input, byte [] key)
 		{
-			byte [] hmac = new byte[32];
-		
 			using (var hasher = new HMACSHA256(key))
 			{
 				using (var stream = new MemoryStream(input))
 				{
-					hmac = hasher.ComputeHash(stream);
-					return hmac;
+					return hasher.ComputeHash(stream);
 				}
 			}
 		}

@@ -181,8 +181,7 @@ namespace DorneLio.Droid
 
             var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.SettingsCardView, parent, false);
 
-            var itemHolder = new SettingsItemViewHolder(view) {ViewType = viewType};
-            return itemHolder;
+            return new SettingsItemViewHolder(view) {ViewType = viewType};
         }
 
         // --- Section header ---

@@ -45,7 +45,6 @@ namespace DorneLio.Droid.Interactor
             if (credType != CredentialType.Zalleren10Smart)
                 return new EmptyCredential();
 
-            IPreferencesInteractor tmp = _preferences;
             var phoneAssignedDeviceId = Guid.Empty;
             var parsedDeviceId = Guid.TryParse(deviceId, out phoneAssignedDeviceId);
             if (!parsedDeviceId)
@@ -54,7 +53,7 @@ namespace DorneLio.Droid.Interactor
                 return new EmptyCredential();
             }
 
-            var credentialStr = tmp.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
+            var credentialStr = _preferences.RetrievePreference(SettingsKeys.Zalleren10Credential.ToString());
             Guid smartCred;
             bool parsedCred;
 
@@ -70,14 +69,12 @@ namespace DorneLio.Droid.Interactor
             else
                 smartCred = Guid.Empty;
 
-            var p10Cred = new Zalleren10Credential
+            return new Zalleren10Credential
             {
                 CredType = credentialStr.Length > 0 ? CredentialType.Zalleren10Smart : CredentialType.Unassigned,
                 DeviceId = phoneAssignedDeviceId,
                 SmartCredential = smartCred
             };
-
-            return p10Cred;
         }
     }
 }

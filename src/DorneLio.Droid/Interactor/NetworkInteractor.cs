@@ -22,8 +22,7 @@ namespace DorneLio.Droid.Interactor
 			if (null == connectivityManager.ActiveNetworkInfo) {
 				return false;
 			}
-			NetworkInfo activeNetworkInfo = connectivityManager.ActiveNetworkInfo;
-			return activeNetworkInfo.IsConnected;
+			return connectivityManager.ActiveNetworkInfo.IsConnected;
 		}
 	}
 }

@@ -6,7 +6,7 @@ namespace DorneLio.Droid
     //This class was created in order to share amongst the classes the time of when was the last BLE Scan initiated
     public static class BleScanManager
     {
-        private static DateTimeOffset _lastScan = DateTimeOffset.UnixEpoch.AddSeconds(0);
+        private static DateTimeOffset _lastScan = DateTimeOffset.UnixEpoch;
         public static bool HasStartedScanning { get; set; }
         private static PreferencesInteractor prefInteractor = new PreferencesInteractor();
         private static bool _hasCheckedPreferences;

@@ -155,8 +155,6 @@ namespace DorneLio.Droid
 
         public static void RegisterEventReceiver(Context ctx, BluetoothEventReceiver receiver)
         {
-            var dFactory = new DependencyFactory();
-            var serviceItemsPresenter = dFactory.CreateServiceItemsPresenter(ctx);
             var filter = new IntentFilter();
             filter.AddAction(BluetoothAdapter.ActionStateChanged);
             filter.AddAction(BleServiceInteractor.ServiceStateAction);
