@@ -16,10 +16,10 @@ namespace DorneLio.Core.Presenter
 
 		public event EventHandler<ResponseEventArgs> CredentialRegistrationEnded;
 
-		public RegistrationCellPresenter (ICredentialInteractor credInteractor, IPreferencesInteractor settingsInteractor, IP10RegistrationInteractor p10regInteractor)
+		public RegistrationCellPresenter (ICredentialInteractor credInteractor, IPreferencesInteractor prefsInteractor, IP10RegistrationInteractor p10regInteractor)
 		{
 			_credInteractor = credInteractor;
-			_prefsInteractor = settingsInteractor;
+			_prefsInteractor = prefsInteractor;
 			_p10RegInteractor = p10regInteractor;
 			_p10RegInteractor.RegistrationCompletion += _p10RegInteractor_RegistrationCompletion;
 		}
